@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+
+using log4net;
+using Torlador.HighAvailabilityMessaging.LoggingUtilities;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Threading;
+
+namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
+{
+    [Serializable]
+    public class ActiveUploadsOfFile
+    {
+        private Dictionary<Guid, ActiveUpload> activeUploads;
+
+        public ActiveUploadsOfFile()
+        {
+            activeUploads = new Dictionary<Guid, ActiveUpload>();
+        }
+
+        public ActiveUploadsOfFile(Dictionary<Guid, ActiveUpload> activeUploads)
+        {
+            this.activeUploads = activeUploads;
+        }
+
+        public Dictionary<Guid, ActiveUpload> ActiveUploads
+        {
+            get { return activeUploads; }
+        }
+
+        public static ActiveUploadsOfFile Load(string fileName, string tempDirectory)
+        {
+            string statusFileName = string.Format("{0}.uploadstatus", fileName);
+
+            string fullName = Path.Combine(tempDirectory, statusFileName);
+            ActiveUploadsOfFile uploads = new ActiveUploadsOfFile();
+            if (File.Exists(fullName))
+            {
+                DataContractSerializer formatter = new DataContractSerializer(typeof(ActiveUploadsOfFile));
+                try
+                {
+                    using (Stream stream = File.OpenRead(fullName))
+                    {
+                        uploads = formatter.ReadObject(stream) as ActiveUploadsOfFile;
+                    }
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(10);
+                    return Load(fileName, tempDirectory);
+                }
+
+            }
+            return uploads;
+        }
+
+        public static void Dump(ActiveUploadsOfFile uploads, string fileName, string tempDirectory)
+        {
+            string statusFileName = string.Format("{0}.uploadstatus", fileName);
+
+            string fullName = Path.Combine(tempDirectory, statusFileName);
+
+            DataContractSerializer formatter = new DataContractSerializer(typeof(ActiveUploadsOfFile));
+
+            try
+            {
+                using (Stream stream = File.Open(fullName, FileMode.Create, FileAccess.Write))
+                {
+                    formatter.WriteObject(stream, uploads);
+                }
+
+            }
+            catch (IOException)
+            {
+                Thread.Sleep(10);
+                Dump(uploads, fileName, tempDirectory);
+            }
+
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using Torlador.HighAvailabilityMessaging.Exceptions;
+
+
+namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
+{
+    public class FileStatusSenderBotConfig
+    {
+        Dictionary<string, string> configStore;
+
+
+        public FileStatusSenderBotConfig(Dictionary<string, string> configStore)
+        {
+            this.configStore = configStore;
+        }
+        
+        public string PrimaryBrokerHostName
+        {
+            get { return GetConfigValue("PrimaryBrokerHostName"); }
+        }
+
+        public int PrimaryBrokerPort
+        {
+            get
+            {
+                return Convert.ToInt32(GetConfigValue("PrimaryBrokerPort"));
+            }
+        }
+
+        public string BrokerUsername
+        {
+            get { return GetConfigValue("BrokerUsername"); }
+        }
+
+        public string BrokerPassword
+        {
+            get { return GetConfigValue("BrokerPassword"); }
+        }
+        
+        public int PrimaryMaxConnectionAttempts
+        {
+            get
+            {
+                return Convert.ToInt32(GetConfigValue("PrimaryMaxConnectionAttempts"));
+            }
+        }
+
+        public int PrimaryReconnectDelay
+        {
+            get
+            {
+                return Convert.ToInt32(GetConfigValue("PrimaryReconnectDelay"));
+            }
+        }
+
+        public string PrimaryBrokerVirtualHost
+        {
+            get
+            {
+                try
+                {
+                    return GetConfigValue("PrimaryBrokerVirtualHost");
+                }
+                catch (ConfigKeyNotFound)
+                {
+                    return "/";
+                }
+            }
+        }
+
+        public string TempFileDirectory
+        {
+            get
+            {
+                return GetConfigValue("TempFileDirectory");
+            }
+        }
+
+        public int FilePartSize
+        {
+            get
+            {
+                return Convert.ToInt32(GetConfigValue("FilePartSize"));
+            }
+        }
+
+        public int MessageCheckInterval
+        {
+            get
+            {
+                return Convert.ToInt32(GetConfigValue("MessageCheckInterval"));
+            }
+        }
+
+        public virtual string GetConfigValue(string keyName)
+        {
+			try
+			{
+				string value = configStore[keyName];
+
+				return value;
+			}
+			catch (KeyNotFoundException)
+			{
+				throw new ConfigKeyNotFound(string.Format("Missing a required DFTConfig key. [Name: {0}]", keyName));
+			}
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torlador.HighAvailabilityMessaging.MessagingTypes
+{
+	public enum URLPriority
+	{
+		Unknown,
+		High,
+		Medium,
+		Low
+	}
+}

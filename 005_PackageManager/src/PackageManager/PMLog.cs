@@ -1,0 +1,75 @@
+/*
+ * Wraps one log4net logger named PackageManager in a single shared instance. Write formats each
+ * entry as the header, the message and the calling method's name, then maps the header to a log
+ * level. ERROR goes to error; STATUS, MESSAGE and TRANSFER go to info; everything else goes to
+ * debug. A lock serializes writes from different threads.
+ */
+using log4net;
+
+namespace PackageManager
+{
+	public sealed class PMLog
+	{
+		private static readonly PMLog logger = new PMLog();
+		private static readonly ILog log = LogManager.GetLogger("PackageManager");
+
+		private static object locker = new object(); 
+
+		private PMLog()
+		{
+		}
+
+		public static PMLog Logger
+		{
+				get { return logger; }
+		}
+
+		public void Write(MessageHeader type, string message, string functionName)
+		{
+			lock (locker)
+			{
+			string logMessage = string.Format("{0}: {1}: {2}", type.ToString(), message, functionName);
+
+			switch (type)
+			{
+
+				case MessageHeader.ERROR:
+					log.ErrorFormat(logMessage);
+					break;
+
+				case MessageHeader.MESSAGE:
+					log.InfoFormat(logMessage);
+					break;
+
+				case MessageHeader.MODEM:
+					log.DebugFormat(logMessage);
+					break;
+
+				case MessageHeader.STATUS:
+					log.InfoFormat(logMessage);
+					break;
+
+				case MessageHeader.TEST:
+					log.DebugFormat(logMessage);
+					break;
+
+				case MessageHeader.DEBUG:
+					log.DebugFormat(logMessage);
+					break;
+
+				case MessageHeader.TRACE:
+					log.DebugFormat(logMessage);
+					break;
+
+				case MessageHeader.TRANSFER:
+					log.InfoFormat(logMessage);
+					break;
+
+				default:
+					log.DebugFormat(logMessage);
+					break;
+			}
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Torlador.HighAvailabilityMessaging.Exceptions
+{
+    public class RIPMaxConnectionAttemptsReached : Exception
+    {
+        public RIPMaxConnectionAttemptsReached()
+            : base()
+        {
+            
+        }
+    }
+}
