@@ -143,7 +143,7 @@ namespace Torlador.HighAvailabilityMessaging.Agents
         private void ConsumeMessages(AutoConnection sender, IModel channel)
         {
             QueueingBasicConsumer consumer = new QueueingBasicConsumer(channel);
-            channel.BasicConsume(this.queueName, false, new Dictionary<string, string>(), consumer);
+            channel.BasicConsume(this.queueName, false, consumer);
             while (this.running)
             {
                 this.detailLog.DebugFormat("Consumer Model: {0}", consumer.Model);

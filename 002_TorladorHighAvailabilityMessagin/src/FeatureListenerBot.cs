@@ -133,7 +133,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 		{
 			switch (frameFeature.FeatureType)
 			{
-				case BotType.DataFileTransfer:
+				case BotType.DFT:
 					if (DFTFrameFeatureReceived != null)
 					{
 						DFTFrameFeatureReceived(this, frameFeature, replyTo);
@@ -145,19 +145,19 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 						DFTStatusFrameFeatureReceived(this, frameFeature, replyTo);
 					}
 					break;
-				case BotType.FileViewingWebBrowser:
+				case BotType.WebBrowser:
 					if (WebBrowserFrameFeatureReceived != null)
 					{
 						WebBrowserFrameFeatureReceived(this, frameFeature, replyTo);
 					}
 					break;
-				case BotType.FileViewingVNC:
+				case BotType.VNC:
 					if (VNCFrameFeatureReceived != null)
 					{
 						VNCFrameFeatureReceived(this, frameFeature, replyTo);
 					}
 					break;
-				case BotType.FileViewingWebPage:
+				case BotType.WebPage:
 					if (WebPageFrameFeatureReceived != null)
 					{
 						WebPageFrameFeatureReceived(this, frameFeature, replyTo);

@@ -90,7 +90,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         {
             switch (frame.Type)
             {
-                case FrameType.FRAME_FEATURE:
+                case FrameType.Feature:
                     {
                         var featureFrame = frame as FrameFeature;
                         if (FeatureSentHandler != null)
@@ -100,7 +100,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                         
                         break;
                     }
-                case FrameType.FRAME_DEVICE:
+                case FrameType.Device:
                     {
                         var featureFrame = frame as FrameDevice;
                         if (FrameDeviceSentHandler != null)

@@ -78,10 +78,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       {
         using (IModel channel = connection.CreateModel())
         {
-          channel.QueueDeclare(queueName, false, true, false, false, false, new Dictionary<String, Object>());
+          channel.QueueDeclare(queueName, true, false, false, new Dictionary<String, Object>());
           LOG.DebugFormat("Created queue: Name: {0}, Device: {1}", queueName, deviceName);
           String queueRoutingKey = String.Format("{0}-trafficcontrol", deviceName);
-          channel.QueueBind(queueName, BotConfig.TrafficControlExchange, queueRoutingKey, false, new Dictionary<String, Object>());
+          channel.QueueBind(queueName, BotConfig.TrafficControlExchange, queueRoutingKey, new Dictionary<String, Object>());
           LOG.DebugFormat("Bound queue: Queue: {0}, Exchange: {1}, Routing key: {2}", queueName, BotConfig.TrafficControlExchange, queueRoutingKey);
         }
       }
@@ -111,11 +111,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         {
           using (IModel channel = connection.CreateModel())
           {
-            channel.QueueDeclare(queueName, false, true, false, false, false, new Dictionary<String, Object>());
+            channel.QueueDeclare(queueName, true, false, false, new Dictionary<String, Object>());
             LOG.DebugFormat("Created queue: {0}", queueName);
 
-            channel.QueueBind(queueName, exchangeName, topicName, false, new Dictionary<String, Object>());
-            channel.QueueBind(queueName, exchangeName, queueName, false, new Dictionary<String, Object>());
+            channel.QueueBind(queueName, exchangeName, topicName, new Dictionary<String, Object>());
+            channel.QueueBind(queueName, exchangeName, queueName, new Dictionary<String, Object>());
             CreatedQueues.Add(queueName);
             LOG.DebugFormat("Bound topic queue: Queue: {0}, Exchange: {1}, Topic: {2}", queueName, exchangeName, topicName);
           }
@@ -247,7 +247,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       {
         using (IModel channel = connection.CreateModel())
         {
-          channel.QueueDelete(queueName, false, false, false);
+          channel.QueueDelete(queueName, false, false);
           LOG.DebugFormat("Deleted queue: {0}", queueName);
           if (CreatedQueues.Contains(queueName))
           {
@@ -278,11 +278,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
     {
       switch (eventFrame.EventType)
       {
-        case EventType.POWER_ON:
+        case EventType.PowerOn:
           FrameEventPowerOn powerOnFrame = eventFrame as FrameEventPowerOn;
           RepublishPowerOnEvent(deviceName, powerOnFrame);
           break;
-        case EventType.POWER_OFF:
+        case EventType.PowerOff:
           FrameEventPowerOff powerOffFrame = eventFrame as FrameEventPowerOff;
           RepublishPowerOffEvent(deviceName, powerOffFrame);
           break;
@@ -330,7 +330,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       String roleTypeName = Enum.GetName(typeof(BotRoleType), roleType);
       String exchangeName = featureTypeName;
       String topicName = featureTypeName;
-      if (featureType == BotType.EventMonitoringBot)
+      if (featureType == BotType.PowerMonitoring)
       {
         exchangeName = "PowerMonitoring";
         topicName = BotConfig.PowerMonitoringTopic;
@@ -341,15 +341,15 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       {
         SendFrameFeature(frameFeature);
       }
-      else if (featureType != BotType.UNKNOWN)
+      else if (featureType != BotType.Unknown)
       {
         CreateTopicExchange(exchangeName);
         switch (roleType)
         {
-          case BotRoleType.PUBLISHER:
+          case BotRoleType.Sending:
             SetupForSender(frameFeature, exchangeName, topicName);
             break;
-          case BotRoleType.CONSUMER:
+          case BotRoleType.Listening:
             SetupForListener(frameFeature, exchangeName, topicName);
             break;
           default:
@@ -367,7 +367,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       String roleTypeName = Enum.GetName(typeof(BotRoleType), roleType);
 
       String featureName = String.Format("{0}-{1}", frameFeature.DeviceName, featureTypeName);
-      if (featureType == BotType.EventMonitoringBot)
+      if (featureType == BotType.PowerMonitoring)
       {
         featureName = String.Format("{0}-PowerMonitoring", frameFeature.DeviceName);
         CleanupForListener(frameFeature, featureName);
@@ -376,14 +376,14 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       {
         SendFrameFeature(frameFeature);
       }
-      else if (featureType != BotType.UNKNOWN)
+      else if (featureType != BotType.Unknown)
       {
         switch (roleType)
         {
-          case BotRoleType.PUBLISHER:
+          case BotRoleType.Sending:
             CleanupForSender(frameFeature, featureTypeName);
             break;
-          case BotRoleType.CONSUMER:
+          case BotRoleType.Listening:
             CleanupForListener(frameFeature, featureName);
             break;
           default:
@@ -399,15 +399,15 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       Console.WriteLine("Processing frame from inbox. [Frame: {0}]", frame);
       switch (frame.Type)
       {
-        case FrameType.EVENT:
+        case FrameType.Event:
           FrameEvent eventFrame = frame as FrameEvent;
           HandleFrameEvent(eventFrame, deviceName);
           break;
-        case FrameType.FEATURE:
+        case FrameType.Feature:
           FrameFeature featureFrame = frame as FrameFeature;
           ProcessFrameFeature(featureFrame);
           break;
-        case FrameType.DEVICE:
+        case FrameType.Device:
           FrameDevice deviceFrame = frame as FrameDevice;
           ProcessFrameDevice(deviceFrame);
           break;

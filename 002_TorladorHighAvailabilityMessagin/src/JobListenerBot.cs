@@ -4,7 +4,6 @@ using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.ConnectionUtilities;
 using log4net;
 using RabbitMQ.Client;
 using System.Text;

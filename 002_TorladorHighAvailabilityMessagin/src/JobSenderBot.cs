@@ -3,7 +3,6 @@ using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.ConnectionUtilities;
 using log4net;
 using System.Text;
 

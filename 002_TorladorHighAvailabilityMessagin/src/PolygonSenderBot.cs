@@ -66,7 +66,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         private void OnPolygonFrameSent(Frame frame, string route)
         {
-            if(frame.Type == FrameType.Polygondata)
+            if(frame.Type == FrameType.PolygonData)
             {
                 FramePolygonData framePolygondata = frame as FramePolygonData;
                 if (PolygonSentHandler != null)

@@ -8,7 +8,6 @@ using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 
 namespace Torlador.HighAvailabilityMessaging.Bots
 {

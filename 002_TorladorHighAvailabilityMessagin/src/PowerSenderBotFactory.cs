@@ -1,5 +1,4 @@
 using log4net;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using Torlador.HighAvailabilityMessaging.Utilities;
 using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.Agents;

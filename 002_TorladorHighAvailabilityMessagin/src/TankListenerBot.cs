@@ -6,7 +6,6 @@ using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
 using log4net;
 using RabbitMQ.Client;
-using Torlador.ConnectionUtilities;
 using System.Text;
 
 namespace Torlador.HighAvailabilityMessaging.Bots
@@ -71,13 +70,13 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         {
             LOG.DebugFormat("Processing frame from inbox. [Frame: {0}]", frame);
 
-            if (frame.Type == FrameType.MonitorSample)
+            if (frame.Type == FrameType.Sample)
             {
                 FrameSample f = frame as FrameSample;
 
                 switch (f.SampleType)
                 {
-                    case SampleType.Volume:
+                    case SampleType.Tank:
                         FrameSampleTank fsd = f as FrameSampleTank;
                         if (OnTankVolumeReceivedHandler != null)
                             OnTankVolumeReceivedHandler(this, fsd, replyTo);

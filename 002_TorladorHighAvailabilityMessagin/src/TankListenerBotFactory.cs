@@ -4,7 +4,6 @@ using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
 using RabbitMQ.Client;
 using log4net;
-using Torlador.ConnectionUtilities;
 
 namespace Torlador.HighAvailabilityMessaging.Bots
 {

@@ -7,7 +7,6 @@ using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 
 
 
@@ -73,7 +72,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         private void OnTankVolumeFrameSent(Frame frame, string route)
         {
-            if (frame.Type != FrameType.TankVolume)
+            if (frame.Type != FrameType.Sample)
             {
                 return;
             }

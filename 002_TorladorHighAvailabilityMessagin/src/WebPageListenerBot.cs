@@ -85,12 +85,12 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
             switch (frame.Type)
             {
-                case FrameType.FRAME_EVENT:
+                case FrameType.Event:
                     {
                         var eventFrame = frame as FrameEvent;
                         switch (eventFrame.EventType)
                         {
-                            case EventType.EVENT_WEBPAGE:
+                            case EventType.WebPage:
                             {
                                 var webPageFrame = frame as FrameEventWebPage;
                                 if (WebPageReceived != null)

@@ -78,7 +78,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
 		private void OnWebPageFrameSent(Frame frame, string route)
 		{
-			if (frame.Type == FrameType.EventWebPage)
+			if (frame.Type == FrameType.Event)
 			{
 				var webPage = frame as FrameEvent;
 

@@ -38,5 +38,8 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 		/// </summary>
 		RTDR,
 		Tank,
+		PolygonData,
+		RecipeMonitoringEventBot,
+		RecipeStorageBot,
 	}
 }

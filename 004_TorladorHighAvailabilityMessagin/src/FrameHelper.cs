@@ -5,10 +5,7 @@ using System.IO;
 using JsonFx.Json;
 using JsonFx.Json.Resolvers;
 using JsonFx.Model;
-using JsonFx.Model.Attributes;
 using JsonFx.Serialization;
-using JsonFx.Serialization.Filters;
-using JsonFx.Serialization.Resolvers;
 
 namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 {
@@ -83,6 +80,14 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 							case EventType.WebPage:
 							{
 								return reader.Read<FrameEventWebPage>(jsonFrame);
+							}
+							case EventType.FileConversionStarted:
+							{
+								return reader.Read<FrameEventFileConversionStarted>(jsonFrame);
+							}
+							case EventType.FileConversionCompleted:
+							{
+								return reader.Read<FrameEventFileConversionCompleted>(jsonFrame);
 							}
 							default:
                                 {

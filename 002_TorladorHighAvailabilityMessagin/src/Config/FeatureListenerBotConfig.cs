@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Torlador.HighAvailabilityMessaging.Exceptions;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using log4net;
 using System.IO;
 

@@ -1,7 +1,6 @@
 using System;
 
 using log4net;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using Torlador.HighAvailabilityMessaging.Utilities;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using Torlador.HighAvailabilityMessaging.Bots.Facades.Settings;

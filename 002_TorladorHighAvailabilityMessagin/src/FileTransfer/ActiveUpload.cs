@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using log4net;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
 {

@@ -52,9 +52,9 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
         private void IssueDeclarationAndBind(Utilities.AutoConnection sender, IModel model)
         {
             model.ExchangeDeclare(exchangeName, ExchangeType.Topic, true);
-            model.QueueDeclare(queueName, true);
-            model.QueueBind(queueName, exchangeName, routingKey, false, new Dictionary<string, object>());
-            model.QueueBind(queueName, exchangeName, queueName, false, new Dictionary<string, object>());
+            model.QueueDeclare(queueName, true, false, false, null);
+            model.QueueBind(queueName, exchangeName, routingKey, new Dictionary<string, object>());
+            model.QueueBind(queueName, exchangeName, queueName, new Dictionary<string, object>());
         }
 
         private void IssueDeclarationWithoutBind(Utilities.AutoConnection sender, IModel model)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using log4net;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 

@@ -1,7 +1,6 @@
 using Torlador.HighAvailabilityMessaging.Bots.Facades.Settings;
 using Torlador.HighAvailabilityMessaging.Utilities;
 using log4net;
-using Torlador.ConnectionUtilities;
 using System.Collections.Generic;
 using Torlador.HighAvailabilityMessaging.Bots.Config;
 

@@ -1,6 +1,5 @@
 using log4net;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using Torlador.HighAvailabilityMessaging.Bots.Config;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Settings

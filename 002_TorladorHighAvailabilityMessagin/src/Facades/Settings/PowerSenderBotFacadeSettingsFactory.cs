@@ -1,6 +1,5 @@
 using log4net;
 using Torlador.HighAvailabilityMessaging.Utilities;
-using Torlador.HighAvailabilityMessaging.LoggingUtilities;
 using Torlador.HighAvailabilityMessaging.Bots.Config;
 using Torlador.HighAvailabilityMessaging.Bots.Facades.Configs;
 
