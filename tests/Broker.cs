@@ -6,6 +6,8 @@ using Torlador;
 using Torlador.HighAvailabilityMessaging.Bots.FileTransfer;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     // The local broker that the test command starts: guest on localhost.

@@ -111,8 +111,7 @@ namespace Tests
             var listener = WebPageListenerBotFactory.Create(new WebPageBotConfig(Broker.Config()), Broker.Feature(null, null, queue),
                 (bot, frame, replyTo) => received.Enqueue((FrameEventWebPage)frame), "guest", "guest", null);
             var sender = WebPageSenderBotFactory.Create(new WebPageBotConfig(Broker.Config()), Broker.Feature(exchange, null, null), null, "guest", "guest", null);
-            var facade = WebPageSenderBotFacade.GetInstance(new WebPageSenderBotFacadeSettings(new WebPageBotConfig(Broker.Config()),
-                Broker.Feature(exchange, null, null), "guest", "guest", null, null));
+            var facade = WebPageSenderBotFacade.GetInstance(WebPageSenderBotFacadeSettingsFactory.Create(Broker.Feature(exchange, null, null), null, null));
             listener.StartReceivingWebPages();
             sender.Start();
             try
