@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 missing=""
-for pkg in mono-complete xvfb xauth rabbitmq-server gcc curl; do
+for pkg in mono-complete xvfb xauth x11-utils rabbitmq-server gcc curl; do
   dpkg -s "$pkg" >/dev/null 2>&1 || missing="$missing $pkg"
 done
 if [ -n "$missing" ]; then
@@ -21,5 +21,6 @@ for i in $(seq 1 60); do
   sleep 2
 done
 
+gcc -shared -fPIC -o stubs/windows/libwinstubs.so stubs/windows/winstubs.c
 dotnet build Torlador.sln -nologo -v q
 xvfb-run -a dotnet test Torlador.sln --no-build -nologo

@@ -530,7 +530,7 @@ namespace PackageManager
 			bool isOK = true;
 
 			// check disk space availability
-			DriveInfo di = new DriveInfo(GlobalInfo.DATA_FOLDER);
+			DriveInfo di = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(GlobalInfo.DATA_FOLDER)));
 			// Free space is measured on the drive holding DATA_FOLDER. Example: 15,000,000 bytes
 			// free is below the 20,000,000 threshold, so this logs the shortage, asks
 			// TransportManager for space and returns false, and ProcessFile skips the package.
@@ -557,7 +557,7 @@ namespace PackageManager
       switch ((uint)intMessage.Msg)
       {
 				// Format: REQ:PU:0001; Msg = WM_GET_INBOX(0xAE00) 
-        case (uint)WindowsMessages.WM.WM_GET_INBOX:
+        case (uint)WindowsMessages.WM.RECEIVE_INBOX_TM_PM:
 				log.Write(MessageHeader.STATUS, "Message to process inbox, from TM", fn);
           ProcessInbox();
           // Send zulu message only if there's AgX package to recommend
@@ -570,7 +570,7 @@ namespace PackageManager
           break;
 
         // Format: REQ:PU:0002; Msg = WM_RETRIEVE_VIPER(0xFD00) 
-        case (uint)WindowsMessages.WM.WM_RETRIEVE_VIPER:
+        case (uint)WindowsMessages.WM.NEW_JOB_FILES_FCA_PM:
 				log.Write(MessageHeader.STATUS, "Message to process inbox, from Viper", fn);
           ProcessInbox();
           log.Write(MessageHeader.STATUS, "AgX package processed: " + GlobalInfo.agxPackageCount, fn);

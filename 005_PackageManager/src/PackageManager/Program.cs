@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Forms;
+
+namespace PackageManager
+{
+	static class Program
+	{
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		static void Main()
+		{
+			log4net.Config.XmlConfigurator.Configure();
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new Form1());
+		}
+	}
+}
