@@ -1187,6 +1187,7 @@ namespace Viper3_Menu2
         /// </summary>
         private void deleteExisitingProgButtons()
         {
+            pageCount = 1;
             for (int i = 0; i < max_program_buttons; i++)
             {
                 if (programsToLaunch[i].progButton != null)
