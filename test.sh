@@ -12,7 +12,9 @@ if [ -n "$missing" ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 
-if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
+if rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
+  rabbitmq-plugins enable rabbitmq_management >/dev/null
+else
   rabbitmq-plugins enable --offline rabbitmq_management >/dev/null
   (rabbitmq-server >/tmp/rabbitmq-server.log 2>&1 &)
 fi
