@@ -15,20 +15,19 @@ namespace Torlador.HighAvailabilityMessaging.RabbitMQAPIClient
     public class RabbitMQHTTPManagementClient
     {
         private readonly string url;
-        private readonly NetworkCredential credential;
+        private readonly string authorization;
 
         public RabbitMQHTTPManagementClient(string url, string username, string password)
         {
             this.url = url.TrimEnd('/');
-            this.credential = new NetworkCredential(username, password);
+            this.authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
         }
 
         private string Request(string method, string path, object body)
         {
             using (WebClient client = new WebClient())
             {
-                string auth = Convert.ToBase64String(Encoding.UTF8.GetBytes(credential.UserName + ":" + credential.Password));
-                client.Headers[HttpRequestHeader.Authorization] = "Basic " + auth;
+                client.Headers[HttpRequestHeader.Authorization] = authorization;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 Uri uri = new Uri(this.url + path);
                 if (method == "GET")
