@@ -111,6 +111,7 @@ namespace Tests
             Package("lowercase.zip", "PackageType=vra\r\n" + rx, "b.shp", "b.shx", "b.dbf");
             Package("incomplete.zip", "PackageType=VRA\r\n" + rx, "c.shp", "c.shx", "c.dbf", "d.shp", "d.dbf");
             Package("outside.zip", "PackageType=VRA\r\nDestination=c:\\viper\\database\r\n", "e.shp", "e.shx", "e.dbf");
+            File.WriteAllText(Path.Combine(Inbox, "bad.zip"), "not an archive");
             File.WriteAllText(Path.Combine(Inbox, "field.shp"), "not a package");
             string[] before = Directory.GetFileSystemEntries(".");
             Run(form => form.ProcessInbox());
@@ -141,7 +142,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StartCommandRunsThePackageManagerHiddenAndLogsItsStart()
+        public void StartCommandShowsOnePackageManagerWindowAndLogsItsStart()
         {
             string program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../PackageManager"));
             string log = Path.Combine(program, "bin/Debug/net48/PackageManager.log");
@@ -150,9 +151,9 @@ namespace Tests
             try
             {
                 Assert.True(Broker.WaitFor(() => File.Exists(log) && new FileInfo(log).Length > logged && ReadFrom(log, logged).Contains("START PACKAGE MANAGER")));
-                string window = null;
-                Assert.True(Broker.WaitFor(() => (window = XWindowInfo()).Contains("Map State")));
-                Assert.Contains("IsUnMapped", window);
+                // Xvfb has no window manager to minimize it. A handle recreated in Load would leave a second window.
+                Assert.True(Broker.WaitFor(() => XWindowInfo("-name PackageManager").Contains("IsViewable")));
+                Assert.Single(XWindowInfo("-root -tree").Split('\n'), line => line.Contains("\"PackageManager\""));
             }
             finally { started.Kill(); }
         }
@@ -166,9 +167,9 @@ namespace Tests
             }
         }
 
-        private static string XWindowInfo()
+        private static string XWindowInfo(string arguments)
         {
-            var info = Process.Start(new ProcessStartInfo("xwininfo", "-name PackageManager") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var info = Process.Start(new ProcessStartInfo("xwininfo", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             string output = info.StandardOutput.ReadToEnd();
             info.WaitForExit();
             return output;

@@ -1,5 +1,6 @@
-// Stand-in for PackageUtility.exe: "unzipdir ZIP FOLDER" extracts ZIP into FOLDER and exits 0 on success.
+// Stand-in for PackageUtility.exe: "unzipdir ZIP FOLDER" creates FOLDER, extracts ZIP into it and exits 0 on success.
 using System;
+using System.IO;
 using System.IO.Compression;
 
 public static class Program
@@ -13,6 +14,7 @@ public static class Program
         }
         try
         {
+            Directory.CreateDirectory(args[2]);
             ZipFile.ExtractToDirectory(args[1], args[2]);
             return 0;
         }

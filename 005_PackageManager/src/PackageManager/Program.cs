@@ -14,7 +14,8 @@ namespace PackageManager
 			log4net.Config.XmlConfigurator.Configure();
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			Application.Run(new Form1());
+			// ShowInTaskbar is false before the handle exists, so Load's assignment recreates no handle.
+			Application.Run(new Form1 { ShowInTaskbar = false });
 		}
 	}
 }
