@@ -113,11 +113,13 @@ namespace Tests
         public void ClickedProgramStartsWithItsParametersAndIsRememberedForTheNextStart()
         {
             string recorder = Program("recorder.sh"), dimmer = Program("dimmer.exe");
-            Menu(-1, new[] { Record(0, "Recorder", recorder, "-log field1"), Record(1, "Dimmer", dimmer, "No Dialog") });
+            // ProgNum 0 is dropped (its program is missing) and takes no slot, so the remembered ProgNum 1 is slot 0.
+            var records = new[] { Record(0, "Missing", Path.Combine(folder, "missing.sh")), Record(1, "Recorder", recorder, "-log field1"), Record(2, "Dimmer", dimmer, "No Dialog") };
+            Menu(-1, records);
 
             Assert.Equal(new[] { "menuPage1=Recorder,Dimmer;menuPage2=;menuPage3=;menuPage4=;next=False;prev=False;tab=menuPage1", "closed" }, Run("", "click progBtn0"));
             Assert.Equal(new[] { "-log field1" }, Ran(recorder));
-            Assert.Equal(0, ProgNumToLaunch());
+            Assert.Equal(1, ProgNumToLaunch());
 
             Assert.Equal(new[] { "closed" }, Run(""));
             Assert.True(Broker.WaitFor(() => Ran(recorder).Length == 2, 5));
@@ -126,7 +128,7 @@ namespace Tests
             Assert.Equal(-1, ProgNumToLaunch());
             Assert.Equal(2, Ran(recorder).Length);
 
-            Menu(1, new[] { Record(0, "Recorder", recorder, "-log field1"), Record(1, "Dimmer", dimmer, "No Dialog") });
+            Menu(2, records);
             Assert.Equal("closed", Run("displayProgramList", "click progBtn1").Last());
             Assert.Equal(new[] { "No Dialog" }, Ran(dimmer));
             Assert.Equal(-1, ProgNumToLaunch());
@@ -157,8 +159,10 @@ namespace Tests
             Menu(-1, Enumerable.Range(0, 12).Select(i => Record(i, "P" + i, program)).Concat(new[] { Record(12, "USB", usb) }));
             string twelve = "menuPage1=" + Titles("P", 0, 10) + ";menuPage2=P10,P11;menuPage3=;menuPage4=;next=True;prev=False;tab=menuPage1";
             string thirteen = "menuPage1=" + Titles("P", 0, 10) + ";menuPage2=P10,P11,USB;menuPage3=;menuPage4=;next=True;prev=False;tab=menuPage1";
-            Assert.Equal(new[] { twelve, thirteen, twelve },
-                Run("", (Action)(() => File.Copy(program, usb)), "devicechange 8000", (Action)(() => File.Delete(usb)), "devicechange 8004"));
+            // A removal while page 2 is shown starts the rebuilt menu on page 1.
+            string thirteenOnPage2 = thirteen.Replace("next=True;prev=False;tab=menuPage1", "next=False;prev=True;tab=menuPage2");
+            Assert.Equal(new[] { twelve, thirteen, thirteenOnPage2, twelve },
+                Run("", (Action)(() => File.Copy(program, usb)), "devicechange 8000", "click nextPageButton", (Action)(() => File.Delete(usb)), "devicechange 8004"));
         }
     }
 }

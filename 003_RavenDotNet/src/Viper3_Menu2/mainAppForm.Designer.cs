@@ -104,6 +104,7 @@ namespace Viper3_Menu2
             this.button1.TabIndex = 8;
             this.button1.Text = "Calibrate Screen";
             this.button1.UseVisualStyleBackColor = false;
+            this.button1.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // menuPage3
             // 
@@ -128,6 +129,7 @@ namespace Viper3_Menu2
             this.button2.TabIndex = 8;
             this.button2.Text = "Calibrate Screen";
             this.button2.UseVisualStyleBackColor = false;
+            this.button2.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // menuPage4
             // 
@@ -152,6 +154,7 @@ namespace Viper3_Menu2
             this.button3.TabIndex = 8;
             this.button3.Text = "Calibrate Screen";
             this.button3.UseVisualStyleBackColor = false;
+            this.button3.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // AppTitle
             // 

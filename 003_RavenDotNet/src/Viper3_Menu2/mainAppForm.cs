@@ -2,7 +2,7 @@
  * Runs as a full-screen touch launcher that lists the programs named in viper3_menu.xml, or starts
  * the remembered one straight away. mainAppForm_Load starts helper processes, reads device ID
  * files, fills programsToLaunch through loadXmlProgramInfo, and then either launches the program
- * whose index is stored in ProgNumToLaunch or shows the menu. Clicking a program button starts it,
+ * whose ProgNum is stored in ProgNumToLaunch or shows the menu. Clicking a program button starts it,
  * writes its ProgNum back to the XML for the next start, and closes the menu. Once the menu is
  * shown, COM1 is opened so that ST10 power-button and ignition messages can power the device down.
  * Device arrival and removal messages rebuild the buttons from the XML.
@@ -82,8 +82,8 @@ namespace Viper3_Menu2
         static bool displayProgramList = false;
 
         /// <summary>
-        /// Value of the ProgNumToLaunch element; -1 means show the menu. Any other value is used
-        /// directly as an index into programsToLaunch.
+        /// Value of the ProgNumToLaunch element; -1 means show the menu. Any other value is the
+        /// ProgNum of the program to launch, found in the slot that holds it.
         /// </summary>
         static int xmlIniFileProgNumToLaunch = -1;
 
@@ -391,25 +391,27 @@ namespace Viper3_Menu2
             }
 
             // Auto-launch path. An out-of-range stored value returns before the logo is set. A
-            // slot whose path does not exist falls through to the menu display below.
+            // ProgNum with no slot, or whose path does not exist, falls through to the menu display below.
             if (displayProgramList == false)
             {
                 // launch specific progNum and exit program menu
                 if ((xmlIniFileProgNumToLaunch < 0) || (xmlIniFileProgNumToLaunch >= max_program_buttons))
                     return;
 
+                // A dropped record takes no slot, so the stored ProgNum is looked up, not used as a slot.
+                GlobalInfo.progInfo programToLaunch = programsToLaunch.FirstOrDefault(p => p.progNum == xmlIniFileProgNumToLaunch) ?? new GlobalInfo.progInfo();
   
                 // A successful start closes the menu. A failed start or an exception leaves it
                 // open with a message and opens COM1 for power-button messages.
                 bool result = false;
 
-                if (File.Exists(programsToLaunch[xmlIniFileProgNumToLaunch].progPath))
+                if (File.Exists(programToLaunch.progPath))
                 {
                     Process proc = new Process();
-                    proc.StartInfo.FileName = programsToLaunch[xmlIniFileProgNumToLaunch].progPath;
+                    proc.StartInfo.FileName = programToLaunch.progPath;
 
-                    if (programsToLaunch[xmlIniFileProgNumToLaunch].commandLineParams != null)
-                        proc.StartInfo.Arguments = programsToLaunch[xmlIniFileProgNumToLaunch].commandLineParams;
+                    if (programToLaunch.commandLineParams != null)
+                        proc.StartInfo.Arguments = programToLaunch.commandLineParams;
 
                     try
                     {
@@ -425,7 +427,7 @@ namespace Viper3_Menu2
                             //need to open port so a "self" power down through the power button is possible
                             if (File.Exists("C:\\id.txt"))
                                 listenForPwrButtonPress();
-                            MessageBox.Show("Could not load " + programsToLaunch[xmlIniFileProgNumToLaunch].progPath +
+                            MessageBox.Show("Could not load " + programToLaunch.progPath +
                                 ". Please make sure the program exists on this device and try again");
                         }
                     }
@@ -434,7 +436,7 @@ namespace Viper3_Menu2
                         //need to open port so a "self" power down through the power button is possible
                         if (File.Exists("C:\\id.txt"))
                             listenForPwrButtonPress();
-                        MessageBox.Show("Exception caught: Could not load " + programsToLaunch[xmlIniFileProgNumToLaunch].progPath +
+                        MessageBox.Show("Exception caught: Could not load " + programToLaunch.progPath +
                                 ". Please make sure the program exists on this device and try again");
                     }
                 }
@@ -877,6 +879,7 @@ namespace Viper3_Menu2
             catch (Exception ex)
             {
                 MessageBox.Show("An Exception was raised while trying to start the calibration program.\nDetails Follow:\n" + ex.Message + ex.StackTrace.ToString());
+                this.Show();
             }
         }
 
@@ -1183,11 +1186,14 @@ namespace Viper3_Menu2
 
         /// <summary>
         /// Disposes every created button and returns its slot to the empty values used at load.
-        /// Slots that never got a button are left as they are.
+        /// Slots that never got a button are left as they are. The rebuilt menu starts on page 1.
         /// </summary>
         private void deleteExisitingProgButtons()
         {
             pageCount = 1;
+            currentPage = 1;
+            menuPagesTabCtrl.SelectTab("menuPage1");
+            nextPageButton.Visible = prevPageButton.Visible = false;
             for (int i = 0; i < max_program_buttons; i++)
             {
                 if (programsToLaunch[i].progButton != null)
