@@ -50,6 +50,54 @@ namespace Tests
         }
 
         [Fact]
+        public void DefaultSerializationCarriesFramesAndABodyThatIsNoFrameIsDiscarded()
+        {
+            string exchange = Broker.Unique("agents"), queue = Broker.Unique("agents-q");
+            Broker.Declare(exchange, queue, "topic");
+
+            var received = new ConcurrentQueue<Frame>();
+            var subscriber = new SubscriptionAgent(ConnectionHelpers.CreateAutoConnection(Broker.Host, "guest", "guest", Broker.Port, "/", 3, 1000), queue);
+            subscriber.FrameReceivedHandler = (channel, frame, replyTo) => received.Enqueue(frame);
+            var junk = new PublishingAgent(ConnectionHelpers.CreateAutoConnection(Broker.Host, "guest", "guest", Broker.Port, "/", 3, 1000), exchange, "sender", log4net.LogManager.GetLogger("test"), "topic");
+            junk.SerializationHandler = frame => Encoding.UTF8.GetBytes("not a frame");
+            var publisher = new PublishingAgent(ConnectionHelpers.CreateAutoConnection(Broker.Host, "guest", "guest", Broker.Port, "/", 3, 1000), exchange, "sender", log4net.LogManager.GetLogger("test"), "topic");
+            junk.StartPublishing();
+            publisher.StartPublishing();
+            try
+            {
+                junk.AddToOutbox(new FrameEventJobStop(Guid.NewGuid()));
+                Assert.True(Broker.WaitFor(() => junk.Idle));
+                subscriber.StartSubscription();
+                Guid jobId = Guid.NewGuid();
+                publisher.AddToOutbox(new FrameEventJobStart(jobId));
+                Assert.True(Broker.WaitFor(() => received.Count > 0));
+                System.Threading.Thread.Sleep(500);
+                Frame only;
+                Assert.True(received.TryDequeue(out only));
+                Assert.Empty(received);
+                Assert.Equal(jobId, Assert.IsType<FrameEventJobStart>(only).JobID);
+            }
+            finally
+            {
+                junk.StopPublishing();
+                publisher.StopPublishing();
+                subscriber.StopSubscription();
+            }
+        }
+
+        [Fact]
+        public void IOExceptionWhileUsingTheModelIsHandledAsAConnectionError()
+        {
+            int attempts = 0, disconnects = 0;
+            var connection = ConnectionHelpers.CreateAutoConnection(Broker.Host, "guest", "guest", Broker.Port, "/", 3, 10);
+            connection.DisconnectHandler = sender => disconnects++;
+            connection.ModelCallbackHandler = (sender, model) => { if (++attempts < 3) throw new System.IO.IOException("frame read failed"); };
+            connection.Utilize();
+            Assert.Equal(3, attempts);
+            Assert.Equal(3, disconnects);
+        }
+
+        [Fact]
         public void NoBrokerCallsMaxConnectionAttemptsReachedAfterTheConfiguredAttempts()
         {
             int disconnects = 0;

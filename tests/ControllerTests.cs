@@ -105,6 +105,7 @@ namespace Tests
         {
             string device = Broker.Unique("dev");
             ftc.Register(device, "pw-1");
+            Assert.DoesNotContain("pw-1", new FrameDevice(device, "pw-1").ToString());
             Assert.Contains(device, ftc.Api.GetListOfUsers());
             Assert.True(CanLogIn(device, "pw-1"));
             Assert.Equal("^FTC-trafficcontrol$|^TrafficControl$", ftc.Api.GetPermissions(device, "/")["write"]);

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Torlador.HighAvailabilityMessaging.Bots;
 using Torlador.HighAvailabilityMessaging.Bots.FileTransfer;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
@@ -16,33 +17,40 @@ namespace Tests
         {
             public FileSenderBot Sender;
             public FileListenerBot Listener;
-            public string SenderDirectory = Broker.TempDirectory(), ListenerDirectory = Broker.TempDirectory();
-            public ConcurrentQueue<int> PartsSent = new ConcurrentQueue<int>();
+            public string Exchange = Broker.Unique("files"), SenderDirectory = Broker.TempDirectory(), ListenerDirectory = Broker.TempDirectory();
+            public ConcurrentQueue<long> PartsSent = new ConcurrentQueue<long>();
             public ConcurrentQueue<FrameFilePart> PartsReceived = new ConcurrentQueue<FrameFilePart>();
             public ConcurrentQueue<string> FilesSent = new ConcurrentQueue<string>();
             public ConcurrentQueue<Tuple<string, string, long>> FilesReceived = new ConcurrentQueue<Tuple<string, string, long>>();
             public ConcurrentQueue<string> Opened = new ConcurrentQueue<string>();
         }
 
-        private static Pair Start()
+        private static Pair Start(string routingKey = "file")
         {
-            string exchange = Broker.Unique("files"), queue = Broker.Unique("files-q");
-            Broker.Declare(exchange, queue, "file");
             var pair = new Pair();
             pair.Sender = FileSenderBotFactory.Create(new FileSenderBotConfig(Broker.Config("FilePartSize", "1000", "TempFileDirectory", pair.SenderDirectory)),
-                Broker.Feature(exchange, "file", null),
-                (bot, transferId, fileName, destination, size) => pair.FilesSent.Enqueue(fileName),
+                Broker.Feature(pair.Exchange, "file", null),
+                (bot, transferId, fileName, destination, size) => pair.FilesSent.Enqueue(destination),
                 (bot, part, destination, delivered) => pair.PartsSent.Enqueue(part.Offset),
                 "guest", "guest", null);
-            pair.Listener = FileListenerBotFactory.Create(new FileListenerBotConfig(Broker.Config("TempFileDirectory", pair.ListenerDirectory)),
+            pair.Listener = Listen(pair, routingKey);
+            pair.Listener.OpenFileHandler = (bot, openFile, replyTo) => pair.Opened.Enqueue(openFile.FileName);
+            pair.Sender.StartSending();
+            return pair;
+        }
+
+        // A listener on a queue of its own, bound to the pair's exchange with the routing key.
+        private static FileListenerBot Listen(Pair pair, string routingKey)
+        {
+            string queue = Broker.Unique("files-q");
+            Broker.Declare(pair.Exchange, queue, routingKey);
+            FileListenerBot listener = FileListenerBotFactory.Create(new FileListenerBotConfig(Broker.Config("TempFileDirectory", pair.ListenerDirectory)),
                 Broker.Feature(null, null, queue),
                 (bot, transferId, fileName, tempFilePath, replyTo, size) => pair.FilesReceived.Enqueue(Tuple.Create(fileName, tempFilePath, size)),
                 (bot, part, replyTo) => pair.PartsReceived.Enqueue(part),
                 "guest", "guest", null);
-            pair.Listener.OpenFileHandler = (bot, openFile, replyTo) => pair.Opened.Enqueue(openFile.FileName);
-            pair.Listener.StartListening();
-            pair.Sender.StartSending();
-            return pair;
+            listener.StartListening();
+            return listener;
         }
 
         private static void Stop(Pair pair)
@@ -73,7 +81,7 @@ namespace Tests
                 Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(received.Item2));
                 Assert.Equal(Hashers.MD5Hash(path), pair.PartsReceived.First().CheckSum);
                 Assert.True(Broker.WaitFor(() => pair.FilesSent.Count == 1));
-                Assert.Equal(new[] { 0, 1000, 2000, 3000 }, pair.PartsSent.OrderBy(o => o));
+                Assert.Equal(new long[] { 0, 1000, 2000, 3000 }, pair.PartsSent.OrderBy(o => o));
 
                 pair.Sender.SendOpenFileEvent("field.bin");
                 Assert.True(Broker.WaitFor(() => pair.Opened.Count == 1));
@@ -90,16 +98,52 @@ namespace Tests
             {
                 string path = WriteFile(Broker.TempDirectory(), 3500);
                 var uploads = new ActiveUploadsOfFile();
-                uploads.ActiveUploads.Add(Guid.NewGuid(), new ActiveUpload(new List<int> { 0, 2000 }, ""));
+                uploads.ActiveUploads.Add(Guid.NewGuid(), new ActiveUpload(new List<long> { 0, 2000 }, ""));
                 ActiveUploadsOfFile.Dump(uploads, "field.bin", pair.SenderDirectory);
 
                 pair.Sender.ResumeSend(path);
                 Assert.True(Broker.WaitFor(() => pair.FilesSent.Count == 1));
-                Assert.Equal(new[] { 1000, 3000 }, pair.PartsSent.OrderBy(o => o));
+                Assert.Equal(new long[] { 1000, 3000 }, pair.PartsSent.OrderBy(o => o));
                 Assert.True(Broker.WaitFor(() => pair.PartsReceived.Count == 2));
                 Assert.Empty(ActiveUploadsOfFile.Load("field.bin", pair.SenderDirectory).ActiveUploads);
             }
             finally { Stop(pair); }
+        }
+
+        [Fact]
+        public void FileSentToTwoDestinationsArrivesWholeAtEachUnderATransferOfItsOwn()
+        {
+            Pair pair = Start("a");
+            FileListenerBot second = Listen(pair, "b");
+            try
+            {
+                string path = WriteFile(Broker.TempDirectory(), 3500);
+                pair.Sender.QueueFileForSend(path, new List<string> { "a", "b" });
+                Assert.True(Broker.WaitFor(() => pair.FilesReceived.Count == 2 && pair.FilesSent.Count == 2));
+                Assert.Equal(new[] { "a", "b" }, pair.FilesSent.OrderBy(d => d));
+                Assert.Equal(2, pair.FilesReceived.Select(r => r.Item2).Distinct().Count());
+                foreach (Tuple<string, string, long> received in pair.FilesReceived)
+                    Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(received.Item2));
+            }
+            finally
+            {
+                Stop(pair);
+                second.StopListening();
+            }
+        }
+
+        [Fact]
+        public void StatusFileHeldByAnotherProcessEndsInAnIOExceptionAfterTheRetries()
+        {
+            string directory = Broker.TempDirectory();
+            ActiveUploadsOfFile.Dump(new ActiveUploadsOfFile(), "field.bin", directory);
+            using (File.Open(Path.Combine(directory, "field.bin.uploadstatus"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Task load = Task.Run(() => ActiveUploadsOfFile.Load("field.bin", directory));
+                Task dump = Task.Run(() => ActiveUploadsOfFile.Dump(new ActiveUploadsOfFile(), "field.bin", directory));
+                foreach (Task task in new[] { load, dump })
+                    Assert.IsAssignableFrom<IOException>(Assert.Throws<AggregateException>(() => task.Wait(30000)).InnerException);
+            }
         }
 
         [Fact]

@@ -193,7 +193,15 @@ namespace Torlador.HighAvailabilityMessaging.Agents
         {
             if (this.frameSentHandler != null)
             {
-                this.frameSentHandler(frame, route);
+                // The frame is already published, so a failing handler must not put it back in the outbox.
+                try
+                {
+                    this.frameSentHandler(frame, route);
+                }
+                catch (Exception ex)
+                {
+                    this.log.Error("An unhandled exception occured in the frame sent handler", ex);
+                }
             }
         }
 

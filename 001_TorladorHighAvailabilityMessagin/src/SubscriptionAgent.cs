@@ -7,6 +7,7 @@ using Torlador.HighAvailabilityMessaging.Utilities;
 using Torlador.HighAvailabilityMessaging.MessagingTypes;
 using log4net;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Torlador.HighAvailabilityMessaging.Agents
@@ -181,7 +182,11 @@ namespace Torlador.HighAvailabilityMessaging.Agents
                             if (deliveryArgs.BasicProperties.ReplyTo != this.queueName)
                             {
                                 Frame okayFrame = this.OnDeserialization(deliveryArgs.Body);
-                                if (this.frameReceivedHandler != null)
+                                if (okayFrame == null)
+                                {
+                                    this.log.ErrorFormat("Received a message that is not a frame, discarding. [Queue Name: {0}]", this.queueName);
+                                }
+                                else if (this.frameReceivedHandler != null)
                                 {
                                     try
                                     {
@@ -209,17 +214,41 @@ namespace Torlador.HighAvailabilityMessaging.Agents
             this.log.DebugFormat("No longer running, exiting subscription loop. [Queue Name: {0}]", this.queueName);
         }
 
+        // A body that cannot be deserialized gives null, so that the message is still acknowledged and not redelivered.
         private Frame OnDeserialization(byte[] frameBytes)
         {
-            if (this.deserializationHandler != null)
+            try
             {
-                return this.deserializationHandler(frameBytes);
+                if (this.deserializationHandler != null)
+                {
+                    return this.deserializationHandler(frameBytes);
+                }
+                else
+                {
+                    BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new FrameBinder();
+                    MemoryStream ms = new MemoryStream(frameBytes);
+                    return bf.Deserialize(ms) as Frame;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                BinaryFormatter bf = new BinaryFormatter();
-                MemoryStream ms = new MemoryStream(frameBytes);
-                return bf.Deserialize(ms) as Frame;
+                this.log.Error("Could not deserialize the message body", ex);
+                return null;
+            }
+        }
+
+        // Binds only the frame types and the plain values they hold, so that a message body cannot name any other type.
+        private class FrameBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(Frame).Assembly.GetType(typeName) ?? typeof(object).Assembly.GetType(typeName);
+                if (type == null || (type.Assembly != typeof(Frame).Assembly && !type.IsPrimitive && type != typeof(string) && type != typeof(Guid) && type != typeof(DateTime)))
+                {
+                    throw new SerializationException(string.Format("Type not allowed in a frame. [Type: {0}, {1}]", typeName, assemblyName));
+                }
+                return type;
             }
         }
 

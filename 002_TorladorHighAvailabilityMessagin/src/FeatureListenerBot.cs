@@ -225,8 +225,8 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 		private Frame OnDeserialization(byte[] frameBytes)
 		{
 			string frameJson = Encoding.UTF8.GetString(frameBytes);
-			FrameFeature frameFeature = (FrameFeature)FrameHelper.FromJSON(frameJson);
-			return frameFeature;
+			Frame frame = FrameHelper.FromJSON(frameJson);
+			return frame;
 		}
 
 		private void OnConnect(AutoConnection sender)

@@ -51,7 +51,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             PublishingAgent featurePublisher
         )
         {
-            FunctionLogger.Log(LOG, "FeatureSenderBot.ctor", featurePublisher, featureSentHandler, featurePublisher);
+            FunctionLogger.Log(LOG, "FeatureSenderBot.ctor", botConfig, featureSentHandler, frameDeviceSentHandler, featurePublisher);
 
             SetRequiredMembers(botConfig, featureSentHandler, frameDeviceSentHandler, featurePublisher);
         }

@@ -195,10 +195,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                     String localFilePath = Path.Combine(TempDirectory, part.TransferId.ToString());
 
                     //Writes the incoming file part at the correct offset - we will need multiple frames to build the complete file
-                    FileStream stream = File.Open(localFilePath, FileMode.OpenOrCreate, FileAccess.Write);
-                    stream.Seek(part.Offset, SeekOrigin.Begin);
-                    stream.Write(part.Payload, 0, part.Payload.Length);
-                    stream.Close();
+                    using (FileStream stream = File.Open(localFilePath, FileMode.OpenOrCreate, FileAccess.Write))
+                    {
+                        stream.Seek(part.Offset, SeekOrigin.Begin);
+                        stream.Write(part.Payload, 0, part.Payload.Length);
+                    }
 
                     //Calls the file part received handler to notify the listening application that it has received a part of the file
                     if (partReceivedHandler != null)

@@ -21,7 +21,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         #region Delegates
         public delegate void OnFileSentDelegate(FileSenderBot sender, Guid transferId, string fileName, string destination, long fileSize);
 
-        public delegate void OnPartSentDelegate(FileSenderBot sender, FrameFilePart filePart, string destination, List<int> deliveredOffsets);
+        public delegate void OnPartSentDelegate(FileSenderBot sender, FrameFilePart filePart, string destination, List<long> deliveredOffsets);
 
         public delegate void OnConnectDelegate(FileSenderBot sender);
 
@@ -124,13 +124,13 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         #endregion
 
         #region Serialization Members
-        private List<int> LoadDeliveredOffsets(Guid transferId, string fileName)
+        private List<long> LoadDeliveredOffsets(Guid transferId, string fileName)
         {
             // Load the active uploads of the file
             ActiveUploadsOfFile activeUploadsOfFile = ActiveUploadsOfFile.Load(fileName, BotConfig.TempFileDirectory);
 
             // Create the offsets that have already been delivered
-            List<int> deliveredOffsets = new List<int>();
+            List<long> deliveredOffsets = new List<long>();
 
             // Check if this is a resume upload
             if (activeUploadsOfFile.ActiveUploads.ContainsKey(transferId))
@@ -144,7 +144,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             uint md5 = Hashers.MD5Hash(filePath);
 
             // Load the list of delivered offsets
-            List<int> deliveredOffsets = LoadDeliveredOffsets(transferId, fileName);
+            List<long> deliveredOffsets = LoadDeliveredOffsets(transferId, fileName);
 
             // Open the file
             using (FileStream fs = File.OpenRead(filePath))
@@ -154,11 +154,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
                 using (BinaryReader br = new BinaryReader(fs))
                 {
-                    for (int i = 0; i < fileSize; i += partSize)
+                    for (long i = 0; i < fileSize; i += partSize)
                     {
                         // Check if it's the last part
                         if (fileSize - i < partSize)
-                            partSize = Convert.ToInt32(fileSize) - i;
+                            partSize = Convert.ToInt32(fileSize - i);
 
                         // Read
                         byte[] data = br.ReadBytes(partSize);
@@ -192,14 +192,14 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             bool complete = true;
 
             // Make sure all the parts have arrived
-            for (int i = 0; i < part.FileSize; i += (BotConfig.FilePartSize))
+            for (long i = 0; i < part.FileSize; i += (BotConfig.FilePartSize))
             {
                 if (i > part.FileSize)
                 {
                     // Find out how much over we've gone
-                    int over = i - Convert.ToInt32(part.FileSize);
+                    long over = i - part.FileSize;
                     // Readjust i
-                    i = (Convert.ToInt32(part.FileSize) - (BotConfig.FilePartSize - over));
+                    i = (part.FileSize - (BotConfig.FilePartSize - over));
 
                     // See if we've deliered the final part
                     complete = upload.DeliveredOffsets.Contains(i);
@@ -273,7 +273,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                 else
                 {
                     // Create a new active upload
-                    activeUploadsOfFile.ActiveUploads.Add(ff.TransferId, new ActiveUpload(new List<int>() { ff.Offset }, route));
+                    activeUploadsOfFile.ActiveUploads.Add(ff.TransferId, new ActiveUpload(new List<long>() { ff.Offset }, route));
                 }
 
                 // Save the file
@@ -364,7 +364,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         /// Sends a file to its configured destinations by using Bot's settings.
         /// </summary>
         /// <param name="filePath">Full file path (absolute).</param>
-        /// <returns>A unique identifier for the transfer.</returns>
+        /// <returns>A unique identifier for the transfer (to the last destination, where there are several).</returns>
         public Guid QueueFileForSend(string filePath)
         {
             // Log the function
@@ -383,7 +383,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         /// </summary>
         /// <param name="filePath">Full file path (absolute).</param>
         /// <param name="destinations">The destinations the file will be sent to.</param>
-        /// <returns>A unique identifier for the transfer.</returns>
+        /// <returns>A unique identifier for the transfer (to the last destination, where there are several).</returns>
         public Guid QueueFileForSend(string filePath, List<string> destinations)
         {
             // Log the function
@@ -398,17 +398,19 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         /// <param name="filePath">Full file path (absolute).</param>
         /// <param name="destinations">The destinations the file will be sent to.</param>
         /// <param name="fileName">The name the file will arrive under.</param>
-        /// <returns>A unique identifier for the transfer.</returns>
+        /// <returns>A unique identifier for the transfer (to the last destination, where there are several).</returns>
         public Guid QueueFileForSend(string filePath, List<string> destinations, string fileName)
         {
             FunctionLogger.Log(LOG, "FileSenderBot.QueueFileForSend", filePath, destinations);
 
-            // Create a unique id for the transfer
-            Guid transferId = Guid.NewGuid();
+            Guid transferId = Guid.Empty;
 
             // Generate a queue the file for each destination
             foreach (string destination in destinations)
             {
+                // Create a unique id for the transfer to this destination, so that its delivered offsets are its own
+                transferId = Guid.NewGuid();
+
                 try
                 {
                     // Send the file bytes

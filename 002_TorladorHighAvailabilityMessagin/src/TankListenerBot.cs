@@ -106,6 +106,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             catch (Exception e)
             {
                 LOG.Error("An unhandled exception occurred while starting the TankListenerBot.", e);
+                throw;
             }
         }
 

@@ -101,6 +101,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             catch (Exception exception)
             {
                 LOG.Error("An unhandled exception occurred while starting the TankSenderBot", exception);
+                throw;
             }
         }
 

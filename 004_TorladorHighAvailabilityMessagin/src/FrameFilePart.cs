@@ -11,7 +11,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
     {
         private Guid transferId;
         private string fileName;
-        private int offset;
+        private long offset;
         private byte[] payload;
         private long fileSize;
         private uint checkSum;
@@ -21,7 +21,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
             Type = FrameType.FilePart;
         }
 
-        public FrameFilePart(Guid transferId, int offset, byte[] payload, string fileName, long fileSize, uint checkSum)
+        public FrameFilePart(Guid transferId, long offset, byte[] payload, string fileName, long fileSize, uint checkSum)
         {
             Type = FrameType.FilePart;
             this.transferId = transferId;
@@ -51,7 +51,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
             set { this.fileName = value; }
         }
 
-        public int Offset
+        public long Offset
         {
             get { return this.offset; }
             set { this.offset = value; }

@@ -37,8 +37,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades
                 {
                     if (instance == null)
                     {
-                        instance = new WebPageSenderBotFacade(facadeSettings);
-                        instance.WebPageSenderBot.Start();
+                        // Published only once its bot has started, so that no caller gets an unstarted facade.
+                        WebPageSenderBotFacade facade = new WebPageSenderBotFacade(facadeSettings);
+                        facade.WebPageSenderBot.Start();
+                        instance = facade;
                     }
                 }
             }

@@ -8,23 +8,23 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
     [Serializable]
     public class ActiveUpload
     {
-        private List<int> deliveredOffsets;
+        private List<long> deliveredOffsets;
 
         private String destination;
 
         public ActiveUpload()
         {
-            deliveredOffsets = new List<int>();
+            deliveredOffsets = new List<long>();
             destination = null;
         }
 
-        public ActiveUpload(List<int> offsets, string destination)
+        public ActiveUpload(List<long> offsets, string destination)
         {
             this.deliveredOffsets = offsets;
             this.destination = destination;
         }
 
-        public List<int> DeliveredOffsets
+        public List<long> DeliveredOffsets
         {
             get { return deliveredOffsets; }
         }

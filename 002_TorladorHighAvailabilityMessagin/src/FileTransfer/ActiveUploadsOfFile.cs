@@ -28,7 +28,8 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
             get { return activeUploads; }
         }
 
-        public static ActiveUploadsOfFile Load(string fileName, string tempDirectory)
+        // A status file that another process holds is tried again every 10 ms, at most retries times; then the IOException is thrown.
+        public static ActiveUploadsOfFile Load(string fileName, string tempDirectory, int retries = 500)
         {
             string statusFileName = string.Format("{0}.uploadstatus", fileName);
 
@@ -44,17 +45,17 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
                         uploads = formatter.ReadObject(stream) as ActiveUploadsOfFile;
                     }
                 }
-                catch (IOException)
+                catch (IOException) when (retries > 0)
                 {
                     Thread.Sleep(10);
-                    return Load(fileName, tempDirectory);
+                    return Load(fileName, tempDirectory, retries - 1);
                 }
 
             }
             return uploads;
         }
 
-        public static void Dump(ActiveUploadsOfFile uploads, string fileName, string tempDirectory)
+        public static void Dump(ActiveUploadsOfFile uploads, string fileName, string tempDirectory, int retries = 500)
         {
             string statusFileName = string.Format("{0}.uploadstatus", fileName);
 
@@ -70,10 +71,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
                 }
 
             }
-            catch (IOException)
+            catch (IOException) when (retries > 0)
             {
                 Thread.Sleep(10);
-                Dump(uploads, fileName, tempDirectory);
+                Dump(uploads, fileName, tempDirectory, retries - 1);
             }
 
         }

@@ -13,14 +13,13 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
         /// <returns>The first four bytes of the digest</returns>
         public static uint MD5Hash(string filePath)
         {           
-                var md5 = MD5.Create();
-
-                var filestream = File.OpenRead(filePath);
+            using (var md5 = MD5.Create())
+            using (var filestream = File.OpenRead(filePath))
+            {
                 byte[] hash = md5.ComputeHash(filestream);
 
-                filestream.Close();                
-
                 return BitConverter.ToUInt32(hash, 0);
+            }
         }
 
         public static uint NonCryptographicHash(string filePath, uint seed)
@@ -35,13 +34,13 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
                 int chunk = 4;
                 uint m = 0x5bd1e995;
                 int r = 24;
-                int offset = 0;
+                long offset = 0;
                 using (var reader = new BinaryReader(filestream))
                 {
                     while(offset < size)
                     {
                         if (size - offset < chunk)
-                            chunk = Convert.ToInt32(size) - offset;
+                            chunk = Convert.ToInt32(size - offset);
 
                         var block  = reader.ReadBytes(chunk);
 

@@ -197,12 +197,9 @@ namespace Torlador.HighAvailabilityMessaging.Utilities
                 }
                 catch (System.IO.IOException ex)
                 {
-                    if (ex.InnerException is SocketException)
-                    {
-                        // This is APPEARING to throw when the Broker is unavailable. Since it's basically a frame read
-                        // error, it'll handle that as well, which isn't a problem
-                        this.HandleConnectionError(ex);
-                    }
+                    // This is APPEARING to throw when the Broker is unavailable, with or without an inner SocketException.
+                    // Since it's basically a frame read error, it's handled as a connection error
+                    this.HandleConnectionError(ex);
                 }
                 catch (OperationInterruptedException ex)
                 {
