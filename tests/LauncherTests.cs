@@ -110,6 +110,29 @@ namespace Tests
         }
 
         [Fact]
+        public void CalibrationToolThatCannotStartGivesFalse()
+        {
+            Directory.CreateDirectory(@"C:\Program Files\tsharc\");
+            object hampshire;
+            using (var form = new ViperMenuLauncher_winform.Form1())
+                hampshire = TouchScreen(form);
+            Directory.Delete(@"C:\Program Files\tsharc\");
+            object touchBase;
+            using (var form = new ViperMenuLauncher_winform.Form1())
+                touchBase = TouchScreen(form);
+            // Each failure is told in a message box, closed here as a user would.
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(open => open.GetType().Name == "MessageBoxForm").ToList().ForEach(open => open.Close());
+            closer.Start();
+            try
+            {
+                foreach (object touchScreen in new[] { hampshire, touchBase })
+                    Assert.False((bool)touchScreen.GetType().GetMethod("Calibrate").Invoke(touchScreen, null));
+            }
+            finally { closer.Stop(); }
+        }
+
+        [Fact]
         public void TouchBaseCopiesItsSettingsOutAndBack()
         {
             File.WriteAllText(@"C:\Program Files\UPDD\tbupdd.ini", "calibrated");

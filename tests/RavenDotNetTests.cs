@@ -33,6 +33,7 @@ namespace Tests
             Assert.False(RavenHDLC.decode(new byte[] { 0x7E, 0x01, 0x00, 0x14, 0x00, 0x22, 0x33, 0x05, 0x7F }, out message));
             Assert.False(RavenHDLC.decode(new byte[] { 0x7E, 0x01, 0x01, 0x01, 0x7F }, out message));
             Assert.False(RavenHDLC.decode(new byte[] { 0x7E, 0x01, 0x00, 0x14, 0x15, 0x7F }, out message));
+            Assert.False(RavenHDLC.decode(new byte[] { 0x7E, 0x7F }, out message));
         }
 
         [Fact]
@@ -41,6 +42,8 @@ namespace Tests
             byte[] frame = null;
             Assert.True(RavenHDLCDDI.packageRavenHDLCmsg("ab\x7E\x01\x00\x14\x00\x15\x7Fzz", ref frame));
             Assert.Equal(new byte[] { 0x7E, 0x01, 0x00, 0x14, 0x00, 0x15, 0x7F }, frame);
+            Assert.True(RavenHDLCDDI.packageRavenHDLCmsg("\x7E\x01\x00\x14\x00\xC2\xD7\x7F", ref frame));
+            Assert.Equal(new byte[] { 0x7E, 0x01, 0x00, 0x14, 0x00, 0xC2, 0xD7, 0x7F }, frame);
             Assert.False(RavenHDLCDDI.packageRavenHDLCmsg("ab\x7E\x01\x00", ref frame));
             Assert.False(RavenHDLCDDI.packageRavenHDLCmsg("\x01\x7F", ref frame));
         }

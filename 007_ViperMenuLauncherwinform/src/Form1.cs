@@ -276,6 +276,7 @@ namespace ViperMenuLauncher_winform
         private bool openSerialPort(string commPortName, int baudRate)
         {
             sPort = new SerialPort(commPortName, baudRate);
+            sPort.Encoding = System.Text.Encoding.GetEncoding(28591);
             try
             {
                 sPort.Open();
@@ -321,11 +322,14 @@ namespace ViperMenuLauncher_winform
                 {
                     // send response
                     sendST10ResponseMessage();
-                    // launch touch cal app
-                    calMsgTimer.Stop();
-                    Hide();
+                    // launch touch cal app, on the form's thread: the port raises this on its own
+                    BeginInvoke((MethodInvoker)delegate
+                    {
+                        calMsgTimer.Stop();
+                        Hide();
 
-                    launchTouchScreenCalApp();
+                        launchTouchScreenCalApp();
+                    });
 
                }
             }

@@ -44,7 +44,7 @@ namespace RavenDotNet
             int lengthOfPduDataOnly = 0;
             Boolean packageHasPduBytes = false;
 
-            if (dataToDecode.Length > 5 && dataToDecode.Length < 7)
+            if (dataToDecode.Length < 5 || (dataToDecode.Length > 5 && dataToDecode.Length < 7))
             {
                 // There aren't enough decoded bytes to this HDLC packet to unstuff.
                 return false;

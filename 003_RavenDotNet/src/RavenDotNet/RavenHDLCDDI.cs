@@ -16,9 +16,9 @@ namespace RavenDotNet
             int indexOfStopFlag = 0;
             Byte[] dataBytes = new Byte[dataFromDevice.Length];
 
-            // To convert the string data from ST10 device into collection of bytes.
-            System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-            dataBytes = asciiEncoding.GetBytes(dataFromDevice);
+            // To convert the string data from ST10 device into collection of bytes: one char a byte, 0x00 to 0xFF.
+            Encoding latin1Encoding = Encoding.GetEncoding(28591);
+            dataBytes = latin1Encoding.GetBytes(dataFromDevice);
 
             // Start by searching for start flag, stop if end of data hit.
             try

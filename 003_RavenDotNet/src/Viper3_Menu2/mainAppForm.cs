@@ -279,8 +279,8 @@ namespace Viper3_Menu2
                 {
                     isValleMex = id.StartsWith("9");
                     isLanvaDor = id.StartsWith("6");
-                    sr.Close();
                 }
+                sr.Close();
             }
 
             //Check for 2.x hardware.
@@ -291,7 +291,7 @@ namespace Viper3_Menu2
                 using (StreamReader sr = new StreamReader(@"C:\OSID.txt"))
                 {
                     String line = sr.ReadLine();
-                    newHardware = line.StartsWith("2") || line.StartsWith("02");
+                    newHardware = line != null && (line.StartsWith("2") || line.StartsWith("02"));
                 }
             }
             
@@ -338,6 +338,10 @@ namespace Viper3_Menu2
             // Must run before the displayProgramList check and the auto-launch below, because it
             // sets xmlIniFileProgNumToLaunch.
             loadXmlProgramInfo();
+
+            // With no XML file the loader has closed the form, so there is nothing more to load.
+            if (xmlIniFileName.Length == 0)
+                return;
 
 
             // Check for the displayProgramList argument
@@ -455,9 +459,9 @@ namespace Viper3_Menu2
         }
 
         /// <summary>
-        /// Reads "major.minor.release" from the first line of C:\OSID.txt and returns true when any
-        /// one part meets its limit. For example, "1.6.0" passes on minor 6, while "1.5.4" fails
-        /// all three. A line without exactly three dot-separated parts returns false.
+        /// Reads "major.minor.release" from the first line of C:\OSID.txt and returns true for version
+        /// 1.6.5 or later, compared part by part. For example, "2.0.0" and "1.7.0" pass, while "1.6.4"
+        /// and "1.2.9" fail. A line without exactly three dot-separated parts returns false.
         /// </summary>
         private bool CheckWirelessCapable()
         {
@@ -470,6 +474,7 @@ namespace Viper3_Menu2
 
             TextReader sr = new StreamReader(@"C:\OSID.txt");
             string strVer = sr.ReadLine();
+            sr.Close();
             // Convert.ToInt32 throws FormatException if any part is not a number, and that
             // exception is not caught here.
             string[] verToken = strVer.Split('.');
@@ -478,7 +483,7 @@ namespace Viper3_Menu2
             majorVer = Convert.ToInt32(verToken[0]);
             minorVer = Convert.ToInt32(verToken[1]);
             releaseNum = Convert.ToInt32(verToken[2]);
-            if (majorVer >= 2 || minorVer >= 6 || releaseNum >= 5)
+            if (majorVer >= 2 || (majorVer == 1 && (minorVer > 6 || (minorVer == 6 && releaseNum >= 5))))
                 return true;
             else
                 return false;
@@ -1038,8 +1043,8 @@ namespace Viper3_Menu2
         }
 
         /// <summary>
-        /// Creates the port only on the first call, with RTS/CTS handshaking, and opens it if
-        /// needed. Open failures from IO or access errors show a message and return false.
+        /// Creates the port only on the first call, with RTS/CTS handshaking and one char a byte,
+        /// and opens it if needed. Open failures from IO or access errors show a message and return false.
         /// </summary>
         private bool openSerialPort(string commPortName, int baudRate)
         {
@@ -1048,6 +1053,7 @@ namespace Viper3_Menu2
             {
                 sPort = new SerialPort(commPortName, baudRate);
                 sPort.Handshake = Handshake.RequestToSend;
+                sPort.Encoding = System.Text.Encoding.GetEncoding(28591);
             }
 
             try
@@ -1069,8 +1075,8 @@ namespace Viper3_Menu2
             }
             if (sPort.IsOpen)
             {
-                // The receive handler is attached after every successful call that finds the port
-                // open.
+                // The receive handler is attached once, however often the port is asked for.
+                sPort.DataReceived -= new SerialDataReceivedEventHandler(serialDataRecvdHandler);
                 sPort.DataReceived += new SerialDataReceivedEventHandler(serialDataRecvdHandler);
             }
             return true;
@@ -1122,8 +1128,12 @@ namespace Viper3_Menu2
                                 // An ignition message asks through a modal PowerDownForm. Cancel
                                 // keeps the device running; any other result answers the ST10 and
                                 // powers off.
-                                powerDownMsgForm = new PowerDownForm();
-                                DialogResult result = powerDownMsgForm.ShowDialog(this);
+                                // The port raises this on its own thread, so the form is shown on the menu's thread.
+                                DialogResult result = (DialogResult)this.Invoke(new Func<DialogResult>(delegate
+                                {
+                                    powerDownMsgForm = new PowerDownForm();
+                                    return powerDownMsgForm.ShowDialog(this);
+                                }));
                                 if (result == DialogResult.Cancel)
                                     return;
 

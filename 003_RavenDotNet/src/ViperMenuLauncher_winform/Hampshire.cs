@@ -76,53 +76,54 @@ namespace ViperMenuLauncher_winform
             string keyValue = string.Empty;
             
 
-            registryKey = registryKey.OpenSubKey(regKey, true);
-
-            Microsoft.Win32.RegistryValueKind regKind;
-
-            string [] valueNames = registryKey.GetValueNames();
-            
-            foreach (string name in valueNames)
+            using (registryKey = registryKey.OpenSubKey(regKey, true))
             {
-                regKind = registryKey.GetValueKind(name);
+                Microsoft.Win32.RegistryValueKind regKind;
 
-                keyName = name;
-
-                switch (regKind)
+                string [] valueNames = registryKey.GetValueNames();
+            
+                foreach (string name in valueNames)
                 {
-                    case RegistryValueKind.Binary:                        
-                        keyValue = screenCal.IniReadValue(regKey, name);
-                        keyValue = keyValue.Remove(0, 7);
+                    regKind = registryKey.GetValueKind(name);
 
-                        string[] stringBytes = keyValue.Split(',');
+                    keyName = name;
 
-                        byte[] realBytes = new byte[stringBytes.Length];
+                    switch (regKind)
+                    {
+                        case RegistryValueKind.Binary:                        
+                            keyValue = screenCal.IniReadValue(regKey, name);
+                            keyValue = keyValue.Remove(0, 7);
 
-                        for (int i = 0; i < stringBytes.Length; i++)
-                        {
-                            realBytes[i] = Convert.ToByte(stringBytes[i],16);
-                        }
-                        registryKey.SetValue(keyName, realBytes, RegistryValueKind.Binary);
+                            string[] stringBytes = keyValue.Split(',');
 
-                        break;
-                    case RegistryValueKind.String:                        
-                        keyValue = screenCal.IniReadValue(regKey, name);
-                        keyValue = keyValue.Remove(0, 7);
+                            byte[] realBytes = new byte[stringBytes.Length];
 
-                        registryKey.SetValue(keyName, keyValue, RegistryValueKind.String);
+                            for (int i = 0; i < stringBytes.Length; i++)
+                            {
+                                realBytes[i] = Convert.ToByte(stringBytes[i],16);
+                            }
+                            registryKey.SetValue(keyName, realBytes, RegistryValueKind.Binary);
 
-                        break;
-                    case RegistryValueKind.DWord:
-                        keyValue = screenCal.IniReadValue(regKey, name);
-                        keyValue = keyValue.Remove(0, 6);  
+                            break;
+                        case RegistryValueKind.String:                        
+                            keyValue = screenCal.IniReadValue(regKey, name);
+                            keyValue = keyValue.Remove(0, 7);
 
-                        int value = Convert.ToInt32(keyValue);
+                            registryKey.SetValue(keyName, keyValue, RegistryValueKind.String);
 
-                        registryKey.SetValue(keyName, value, RegistryValueKind.DWord);
+                            break;
+                        case RegistryValueKind.DWord:
+                            keyValue = screenCal.IniReadValue(regKey, name);
+                            keyValue = keyValue.Remove(0, 6);  
 
-                        break;                     
-                }
+                            int value = Convert.ToInt32(keyValue);
+
+                            registryKey.SetValue(keyName, value, RegistryValueKind.DWord);
+
+                            break;                     
+                    }
                                 
+                }
             }
         }
 
@@ -134,49 +135,50 @@ namespace ViperMenuLauncher_winform
             string value = string.Empty;
             string valueType = string.Empty;
 
-            registryKey = registryKey.OpenSubKey(regKey, true);
-
-            string[] valueNames = registryKey.GetValueNames();
-
-            Microsoft.Win32.RegistryValueKind regKind;
-
-            foreach (string valueName in valueNames)
+            using (registryKey = registryKey.OpenSubKey(regKey, true))
             {
-                regKind = registryKey.GetValueKind(valueName);
+                string[] valueNames = registryKey.GetValueNames();
 
-                valueType = regKind.ToString().ToLower();
+                Microsoft.Win32.RegistryValueKind regKind;
 
-                name = valueName;
-
-                switch (regKind)
+                foreach (string valueName in valueNames)
                 {
+                    regKind = registryKey.GetValueKind(valueName);
 
-                    case Microsoft.Win32.RegistryValueKind.Binary:
-                        value = string.Empty;
-                        string bytesToHex = string.Empty;
-                        byte[] bytes = (byte[])registryKey.GetValue(valueName);
+                    valueType = regKind.ToString().ToLower();
 
-                        for (int i = 0; i < bytes.Length; i++)
-                        {
-                            if (i != 0)
-                                value += ",";
+                    name = valueName;
 
-                            bytesToHex = string.Format("{0:x2}", bytes[i]);
+                    switch (regKind)
+                    {
 
-                            value += bytesToHex;
-                        }
+                        case Microsoft.Win32.RegistryValueKind.Binary:
+                            value = string.Empty;
+                            string bytesToHex = string.Empty;
+                            byte[] bytes = (byte[])registryKey.GetValue(valueName);
 
-                        screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+                            for (int i = 0; i < bytes.Length; i++)
+                            {
+                                if (i != 0)
+                                    value += ",";
 
-                        break;
-                    default:
-                        value = registryKey.GetValue(valueName).ToString();
+                                bytesToHex = string.Format("{0:x2}", bytes[i]);
 
-                        screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+                                value += bytesToHex;
+                            }
 
-                        break;
+                            screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+
+                            break;
+                        default:
+                            value = registryKey.GetValue(valueName).ToString();
+
+                            screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+
+                            break;
+                    }
+
                 }
-
             }
         }
 
@@ -218,21 +220,31 @@ namespace ViperMenuLauncher_winform
 
         public Boolean Calibrate()
         {
-            Process cal = new Process();
-            cal.StartInfo.FileName = Hampshire.SCREEN_CAL_APP;
-            cal.StartInfo.Arguments = "-q4";    
-            Boolean retVal = cal.Start();
+            using (Process cal = new Process())
+            {
+                cal.StartInfo.FileName = Hampshire.SCREEN_CAL_APP;
+                cal.StartInfo.Arguments = "-q4";    
+                Boolean retVal;
+                try
+                {
+                    retVal = cal.Start();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // hwincal.exe is missing or cannot be started
+                    retVal = false;
+                }
 
-            if (retVal)
-            {
-                cal.WaitForExit();
+                if (retVal)
+                {
+                    cal.WaitForExit();
+                }
+                else
+                {
+                    MessageBox.Show("Failed launching hwincal.exe.  Continuing to start Viper.....");
+                }
+                return retVal;
             }
-            else
-            {
-                MessageBox.Show("Failed launching hwincal.exe.  Continuing to start Viper.....");
-            }
-            return retVal;
-           
         }
     }
 }

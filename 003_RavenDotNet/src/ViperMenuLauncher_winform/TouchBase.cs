@@ -44,27 +44,38 @@ namespace ViperMenuLauncher_winform
             {
                 File.Copy(savedSettingsDir + TouchBase.settingsFile, TouchBase.settingsDir + TouchBase.settingsFile, true);
 
-                Process cal = Process.Start(TouchBase.settingsDir + TouchBase.calibrationApp, "/reload");
-                cal.WaitForExit(6000);
+                using (Process cal = Process.Start(TouchBase.settingsDir + TouchBase.calibrationApp, "/reload"))
+                    cal.WaitForExit(6000);
             }
         }
 
         public Boolean Calibrate()
         {
-            Process cal = new Process();
-            cal.StartInfo.FileName = TouchBase.settingsDir + TouchBase.calibrationApp;
-            Boolean retVal = cal.Start();
-
-            if (retVal)
+            using (Process cal = new Process())
             {
-                cal.WaitForExit();
-            }
-            else
-            {
-                MessageBox.Show("Failed launching calibration.  Continuing to start Viper.....");
-            }
+                cal.StartInfo.FileName = TouchBase.settingsDir + TouchBase.calibrationApp;
+                Boolean retVal;
+                try
+                {
+                    retVal = cal.Start();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // The calibration program is missing or cannot be started
+                    retVal = false;
+                }
 
-            return retVal;
+                if (retVal)
+                {
+                    cal.WaitForExit();
+                }
+                else
+                {
+                    MessageBox.Show("Failed launching calibration.  Continuing to start Viper.....");
+                }
+
+                return retVal;
+            }
         }
     }
 }
