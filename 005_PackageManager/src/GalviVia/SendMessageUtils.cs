@@ -82,7 +82,6 @@ namespace GalviVia
              cds.dwData = (IntPtr)2457;
              StringToSend = StringToSend + '\0';
              cds.cbData = StringToSend.Length + 1;
-             cds.lpData = Marshal.AllocCoTaskMem(StringToSend.Length);
              cds.lpData = Marshal.StringToCoTaskMemAnsi(StringToSend);
              IntPtr IntPtrMessage = Marshal.AllocCoTaskMem(Marshal.SizeOf(cds));
              Marshal.StructureToPtr(cds, IntPtrMessage, true);

@@ -329,15 +329,7 @@ namespace PackageManager
         // Names are lowercased here but not in MoveAGXPackage, so Field.SHP arrives as field.shp.
         dest = newJob.destDir + "\\" + fi.Name.ToLower();
 
-        // delete destination file if exist
         try {
-          if (File.Exists(dest))
-          {
-            // The existing file is deleted first because File.Move throws when the destination
-            // already exists.
-            File.Delete(dest);
-          }
-
           // create destination if not exist
           if (!Directory.Exists(newJob.destDir))
           {
@@ -347,6 +339,13 @@ namespace PackageManager
           // move only if desired extension
           if (ext == ".shp" || ext == ".shx" || ext == ".dbf" || ext == ".id")
           {
+            // delete destination file if exist, only when it is replaced: File.Move throws when the
+            // destination already exists.
+            if (File.Exists(dest))
+            {
+              File.Delete(dest);
+            }
+
             log.Write(MessageHeader.STATUS, "moving: source file [" + fi.FullName + "]", fn);
             log.Write(MessageHeader.STATUS, "moving: destination file [" + dest + "]", fn);
             File.Move(fi.FullName, dest);
@@ -403,13 +402,7 @@ namespace PackageManager
         ext = fi.Extension.ToLower();
         dest = newJob.destDir + "\\" + fi.Name;
 
-        // delete destination file if exist
         try {
-          if (File.Exists(dest))
-          {
-            File.Delete(dest);
-          }
-
           // create destination if not exist
           if (!Directory.Exists(newJob.destDir))
           {
@@ -419,6 +412,12 @@ namespace PackageManager
           // move only if desired extension
           if (ext == ".shp" || ext == ".shx" || ext == ".dbf" || ext == ".rec" || ext == ".id")
           {
+            // delete destination file if exist, only when it is replaced
+            if (File.Exists(dest))
+            {
+              File.Delete(dest);
+            }
+
             log.Write(MessageHeader.STATUS, "moving: source file [" + fi.FullName + "]", fn);
             log.Write(MessageHeader.STATUS, "moving: destination file [" + dest + "]", fn);
             File.Move(fi.FullName, dest);
@@ -500,24 +499,34 @@ namespace PackageManager
       psi.CreateNoWindow = true;
       psi.UseShellExecute = false;
 
-      Process p = new Process();
-      p.StartInfo = psi;
-      p.Start();
-      p.PriorityClass = ProcessPriorityClass.Normal;
+      using (Process p = new Process())
+      {
+        p.StartInfo = psi;
+        p.Start();
+        try
+        {
+          p.PriorityClass = ProcessPriorityClass.Normal;
+        }
+        catch (InvalidOperationException)
+        {
+          // the utility has already exited
+        }
 
-      p.WaitForExit(PackageUtility.PUTimeout);
+        p.WaitForExit(PackageUtility.PUTimeout);
 
-			// Success here means only that the utility exited before the timeout. ProcessFile then
-			// relies on the manifest check to catch an archive that did not extract.
-			if (p.HasExited)
-			{
-          log.Write(MessageHeader.STATUS, "Unzip successful", fn);
-          return true;
+				// Success here means only that the utility exited before the timeout. ProcessFile then
+				// relies on the manifest check to catch an archive that did not extract.
+				if (p.HasExited)
+				{
+            log.Write(MessageHeader.STATUS, "Unzip successful", fn);
+            return true;
+        }
+
+        // fail conditions: the utility still runs, so it is stopped before its folder is cleaned up
+        p.Kill();
+        log.Write(MessageHeader.STATUS, "Unzip failed", fn);
+        return false;
       }
-
-      // fail conditions
-      log.Write(MessageHeader.STATUS, "Unzip failed", fn);
-      return false;
     }
 
 		/// <summary>

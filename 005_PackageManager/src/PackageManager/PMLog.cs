@@ -34,39 +34,39 @@ namespace PackageManager
 			{
 
 				case MessageHeader.ERROR:
-					log.ErrorFormat(logMessage);
+					log.Error(logMessage);
 					break;
 
 				case MessageHeader.MESSAGE:
-					log.InfoFormat(logMessage);
+					log.Info(logMessage);
 					break;
 
 				case MessageHeader.MODEM:
-					log.DebugFormat(logMessage);
+					log.Debug(logMessage);
 					break;
 
 				case MessageHeader.STATUS:
-					log.InfoFormat(logMessage);
+					log.Info(logMessage);
 					break;
 
 				case MessageHeader.TEST:
-					log.DebugFormat(logMessage);
+					log.Debug(logMessage);
 					break;
 
 				case MessageHeader.DEBUG:
-					log.DebugFormat(logMessage);
+					log.Debug(logMessage);
 					break;
 
 				case MessageHeader.TRACE:
-					log.DebugFormat(logMessage);
+					log.Debug(logMessage);
 					break;
 
 				case MessageHeader.TRANSFER:
-					log.InfoFormat(logMessage);
+					log.Info(logMessage);
 					break;
 
 				default:
-					log.DebugFormat(logMessage);
+					log.Debug(logMessage);
 					break;
 			}
 			}
