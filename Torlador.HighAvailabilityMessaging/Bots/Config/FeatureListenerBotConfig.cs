@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 using log4net;
 using System.IO;
@@ -27,7 +28,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
                 }
                 catch(ConfigKeyNotFound)
                 {
-                    return 60;
+                    return SubscriptionAgent.HEARTBEATINTERVAL;
                 }
             }
         }
@@ -77,7 +78,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
                 }
                 else
                 {
-                    return String.Concat(Path.GetTempPath());
+                    return Path.GetTempPath();
                 }
             }
         }
@@ -86,8 +87,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string value = configStore[keyName];
-                return value;
+                return configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

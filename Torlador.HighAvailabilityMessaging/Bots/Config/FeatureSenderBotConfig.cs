@@ -131,8 +131,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string configValue = this.configStore[keyName];
-                return configValue;
+                return this.configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

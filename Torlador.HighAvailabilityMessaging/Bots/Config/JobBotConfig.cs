@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.Config
@@ -23,7 +24,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
                 }
                 catch (ConfigKeyNotFound)
                 {
-                    return 60;
+                    return SubscriptionAgent.HEARTBEATINTERVAL;
                 }
             }
         }
@@ -48,9 +49,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string value = configStore[keyName];
-
-                return value;
+                return configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

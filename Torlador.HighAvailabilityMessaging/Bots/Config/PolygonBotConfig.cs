@@ -43,8 +43,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
 		{
 			try
 			{
-				string configValue = configStore[keyName];
-				return configValue;
+				return configStore[keyName];
 			}
 			catch (KeyNotFoundException)
 			{

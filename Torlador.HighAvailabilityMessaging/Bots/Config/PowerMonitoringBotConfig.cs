@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.Config
@@ -29,7 +30,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
             }
              catch (ConfigKeyNotFound) 
              {
-                return 60;
+                return SubscriptionAgent.HEARTBEATINTERVAL;
              }
          }
       }
@@ -60,8 +61,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
       {
          try
          {
-            string retVal = configStore[keyName];
-            return retVal;
+            return configStore[keyName];
          }
          catch (KeyNotFoundException)
          {

@@ -121,8 +121,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string configValue = this.configStore[keyName];
-                return configValue;
+                return this.configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

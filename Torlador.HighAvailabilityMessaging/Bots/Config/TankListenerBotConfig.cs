@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.Config
@@ -26,7 +27,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
                 }
                 catch (ConfigKeyNotFound)
                 {
-                    return 60;
+                    return SubscriptionAgent.HEARTBEATINTERVAL;
                 }
             }
         }
@@ -57,8 +58,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string configValue = this.configStore[keyName];
-                return configValue;
+                return this.configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

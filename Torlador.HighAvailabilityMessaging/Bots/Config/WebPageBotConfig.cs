@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 
 namespace Torlador.HighAvailabilityMessaging.Bots.Config
@@ -35,7 +36,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
 
                 catch (ConfigKeyNotFound e)
                 {
-                    return 60;
+                    return SubscriptionAgent.HEARTBEATINTERVAL;
                 }
             }
         }
@@ -72,8 +73,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Config
         {
             try
             {
-                string keyValue = configStore[keyName];
-                return keyValue;
+                return configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

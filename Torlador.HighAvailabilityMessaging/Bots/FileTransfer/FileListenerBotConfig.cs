@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Torlador.HighAvailabilityMessaging.Agents;
 using Torlador.HighAvailabilityMessaging.Exceptions;
 
 
@@ -29,7 +30,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
                 }
                 catch (ConfigKeyNotFound)
                 {
-                    return 60;
+                    return SubscriptionAgent.HEARTBEATINTERVAL;
                 }
             }
         }
@@ -92,9 +93,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
         {
 			try
 			{
-				string value = configStore[keyName];
-
-				return value;
+				return configStore[keyName];
 			}
 			catch (KeyNotFoundException)
 			{

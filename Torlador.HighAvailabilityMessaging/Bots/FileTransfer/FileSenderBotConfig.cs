@@ -101,8 +101,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
 		{
 			try
 			{
-				string configValue = configStore[keyName];
-				return configValue;
+				return configStore[keyName];
 			}
 			catch (KeyNotFoundException)
 			{

@@ -97,9 +97,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.FileTransfer
         {
 			try
 			{
-				string value = configStore[keyName];
-
-				return value;
+				return configStore[keyName];
 			}
 			catch (KeyNotFoundException)
 			{

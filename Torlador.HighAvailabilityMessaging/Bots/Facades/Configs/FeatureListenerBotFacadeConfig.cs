@@ -36,8 +36,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Configs
         {
             try
             {
-                string keyValue = configStore[keyName];
-                return keyValue;
+                return configStore[keyName];
             }
             catch (KeyNotFoundException)
             {

@@ -28,8 +28,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Configs
         {
             try
             {
-                string value = configStore[keyName];
-                return value;
+                return configStore[keyName];
             }
             catch (KeyNotFoundException)
             {
