@@ -17,16 +17,16 @@ namespace Torlador
             return cf;
         }
         
-        public static AutoConnection CreateAutoConnection(string brokerHostName, string brokerUserName, string brokerPassword, int brokerPort, string brokerVirtualHost, int maxConnectionAttemps, int reconnectDelay, ThreadPriority priority)
+        public static AutoConnection CreateAutoConnection(string brokerHostName, string brokerUserName, string brokerPassword, int brokerPort, string brokerVirtualHost, int maxConnectionAttempts, int reconnectDelay, ThreadPriority priority)
         {
             ConnectionFactory cf = ConnectionHelpers.CreateConnectionFactory(brokerHostName, brokerUserName, brokerPassword, brokerPort, brokerVirtualHost);
-            return new AutoConnection(cf, maxConnectionAttemps, reconnectDelay, priority);
+            return new AutoConnection(cf, maxConnectionAttempts, reconnectDelay, priority);
         }
 
-        public static AutoConnection CreateAutoConnection(string brokerHostName, string brokerUserName, string brokerPassword, int brokerPort, string brokerVirtualHost, int maxConnectionAttemps, int reconnectDelay)
+        public static AutoConnection CreateAutoConnection(string brokerHostName, string brokerUserName, string brokerPassword, int brokerPort, string brokerVirtualHost, int maxConnectionAttempts, int reconnectDelay)
         {
             ConnectionFactory cf = ConnectionHelpers.CreateConnectionFactory(brokerHostName, brokerUserName, brokerPassword, brokerPort, brokerVirtualHost);
-            return new AutoConnection(cf, maxConnectionAttemps, reconnectDelay);
+            return new AutoConnection(cf, maxConnectionAttempts, reconnectDelay);
         }
     }
 }

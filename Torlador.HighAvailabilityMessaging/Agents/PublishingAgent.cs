@@ -46,12 +46,10 @@ namespace Torlador.HighAvailabilityMessaging.Agents
         {
             get
             {
-                bool retItem;
                 lock (this.outbox)
                 {
-                    retItem = (this.outbox.Count == 0);
+                    return this.outbox.Count == 0;
                 }
-                return retItem;
             }
         }
 
@@ -160,8 +158,7 @@ namespace Torlador.HighAvailabilityMessaging.Agents
             {
                 if (this.outbox.Count > 0)
                 {
-                    Message takeItem = this.outbox.Dequeue();
-                    return takeItem;
+                    return this.outbox.Dequeue();
                 }
                     return null;
             }
@@ -249,13 +246,12 @@ namespace Torlador.HighAvailabilityMessaging.Agents
                             }
 
                             string routekey = this.routingKey;
-                            string routedex = this.exchange;
                             if (message.Destination != null)
                             {
                                 routekey = message.Destination;
                             }
 
-                            model.BasicPublish(routedex, routekey, false, message.Immediate, properties, frameBytes);
+                            model.BasicPublish(this.exchange, routekey, false, message.Immediate, properties, frameBytes);
                             this.OnFrameSent(message.Frame, routekey);
                         }
                         else

@@ -181,8 +181,8 @@ namespace Torlador.HighAvailabilityMessaging.Agents
                         {
                             if (deliveryArgs.BasicProperties.ReplyTo != this.queueName)
                             {
-                                Frame okayFrame = this.OnDeserialization(deliveryArgs.Body);
-                                if (okayFrame == null)
+                                Frame frame = this.OnDeserialization(deliveryArgs.Body);
+                                if (frame == null)
                                 {
                                     this.log.ErrorFormat("Received a message that is not a frame, discarding. [Queue Name: {0}]", this.queueName);
                                 }
@@ -191,7 +191,7 @@ namespace Torlador.HighAvailabilityMessaging.Agents
                                     try
                                     {
                                         this.detailLog.DebugFormat("Calling frame received handler [Handler: {0}]", this.frameReceivedHandler);
-                                        this.frameReceivedHandler(channel, okayFrame, deliveryArgs.BasicProperties.ReplyTo);
+                                        this.frameReceivedHandler(channel, frame, deliveryArgs.BasicProperties.ReplyTo);
                                     }
                                     catch (Exception ex)
                                     {
@@ -200,7 +200,7 @@ namespace Torlador.HighAvailabilityMessaging.Agents
                                 }
                                 else
                                 {
-                                    this.log.ErrorFormat("No frame received handler defined, discarding. [Frame: {0}]", okayFrame);
+                                    this.log.ErrorFormat("No frame received handler defined, discarding. [Frame: {0}]", frame);
                                 }
                             }
                             else

@@ -23,8 +23,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override string ToString()
 		{
-			string retStr = string.Format("Frame Base Class!");
-			return retStr;
+			return "Frame Base Class!";
 		}
  	}
 }

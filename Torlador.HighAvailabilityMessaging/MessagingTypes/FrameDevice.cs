@@ -36,8 +36,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            String retStr = String.Format("FrameType: {0}, DeviceName: {1}, Password: {2}, Active: {3}", Enum.GetName(typeof(FrameType), Type), DeviceName, "********", Active); 
-            return retStr;
+            return String.Format("FrameType: {0}, DeviceName: {1}, Password: {2}, Active: {3}", Enum.GetName(typeof(FrameType), Type), DeviceName, "********", Active);
         }
     }
 }

@@ -35,8 +35,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override string ToString()
 		{
-			string base_string = string.Format("Frame Event Base Class!");
-			return base_string;
+			return "Frame Event Base Class!";
 		}
     }
 }

@@ -32,16 +32,14 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = base.ToString();
-            retStr = string.Format("{0}, ReceivedSize: {1}, Sender: {2}, TransferId: {3}, FileName: {4}, FileSize: {5}, StatusMessage: {6}",
-                retStr,
+            return string.Format("{0}, ReceivedSize: {1}, Sender: {2}, TransferId: {3}, FileName: {4}, FileSize: {5}, StatusMessage: {6}",
+                base.ToString(),
                 this.ReceivedSize,
                 this.Sender,
                 this.TransferId,
                 this.FileName,
                 this.FileSize,
                 this.StatusMessage);
-            return retStr;
         }
     }
 }

@@ -30,15 +30,13 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = base.ToString();
-            retStr = string.Format("{0}, Sender: {1}, TransferId: {2}, FileName: {3}, FileSize: {4}, StatusMessage: {5}",
-                retStr,
+            return string.Format("{0}, Sender: {1}, TransferId: {2}, FileName: {3}, FileSize: {4}, StatusMessage: {5}",
+                base.ToString(),
                 this.Sender,
                 this.TransferId,
                 this.FileName,
                 this.FileSize,
                 this.StatusMessage);
-            return retStr;
         }
     }
 }

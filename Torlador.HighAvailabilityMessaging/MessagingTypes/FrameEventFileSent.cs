@@ -32,15 +32,13 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = base.ToString();
-            retStr = string.Format("{0}, Destination: {1}, TransferId: {2}, FileName: {3}, FileSize: {4}, StatusMessage: {5}",
-                retStr,
+            return string.Format("{0}, Destination: {1}, TransferId: {2}, FileName: {3}, FileSize: {4}, StatusMessage: {5}",
+                base.ToString(),
                 this.Destination,
                 this.TransferId,
                 this.FileName,
                 this.FileSize,
                 this.StatusMessage);
-            return retStr;
         }
     }
 }

@@ -47,9 +47,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 		/// </returns>
 		public override string ToString()
 		{
-			string retVal = string.Format( "JobID: {0}", JobID );
-
-			return retVal;
+			return string.Format( "JobID: {0}", JobID );
 		}
 	}
 }

@@ -28,8 +28,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = String.Format("JobID: {0}", JobID);
-            return retStr;
+            return String.Format("JobID: {0}", JobID);
         }
     }
 }

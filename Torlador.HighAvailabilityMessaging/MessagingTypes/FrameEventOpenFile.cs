@@ -21,8 +21,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            String retStr = String.Format("FrameType: {0}, FileName: {1}", System.Enum.GetName(typeof(FrameType), this.Type), this.FileName);
-            return retStr;
+            return String.Format("FrameType: {0}, FileName: {1}", System.Enum.GetName(typeof(FrameType), this.Type), this.FileName);
         }
     }
 }

@@ -13,8 +13,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
         }
         public override string ToString()
         {
-            String retStr = String.Format("FrameType: {0}", Type); 
-            return retStr;
+            return String.Format("FrameType: {0}", Type);
         }
 	}
 }

@@ -20,9 +20,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 		/// </returns>
 		public override string ToString()
 		{
-			string retVal = string.Format( "FrameType: {0}", Enum.GetName( typeof( FrameType ), Type ) );
-
-			return retVal;
+			return string.Format( "FrameType: {0}", Enum.GetName( typeof( FrameType ), Type ) );
 		}
 	}
 }

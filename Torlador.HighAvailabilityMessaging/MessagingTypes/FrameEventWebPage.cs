@@ -38,8 +38,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = string.Format("Frame.Type: {0}, Priority: {1}, URL: {2}", Enum.GetName(typeof(FrameType), Type), Priority, URL);
-            return retStr;
+            return string.Format("Frame.Type: {0}, Priority: {1}, URL: {2}", Enum.GetName(typeof(FrameType), Type), Priority, URL);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            String retStr = String.Format("FrameType: {0}, DeviceName: {1}, BotType: {2}, BotRoleType: {3}, ExchangeName: {4}, Topic: {5}, QueueName: {6}, Active: {7}, Hostname: {8}, Port: {9}, VirtualHost: {10}",
+            return String.Format("FrameType: {0}, DeviceName: {1}, BotType: {2}, BotRoleType: {3}, ExchangeName: {4}, Topic: {5}, QueueName: {6}, Active: {7}, Hostname: {8}, Port: {9}, VirtualHost: {10}",
                 Enum.GetName(typeof(FrameType), Type),
                 DeviceName,
                 FeatureType,
@@ -50,7 +50,6 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
                 Hostname,
                 Port,
                 VirtualHost);
-            return retStr;
         }
     }
 }

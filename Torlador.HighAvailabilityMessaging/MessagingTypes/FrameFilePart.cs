@@ -35,8 +35,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-			String retStr = String.Format("Frame.Type: {0}, TransferId: {1}, Offset: {2}, FileName: {3}, FileSize: {4}, FileCheckSum: {5}", Enum.GetName(typeof(FrameType), Type), transferId, offset, fileName, fileSize, checkSum); 
-			return retStr;
+			return String.Format("Frame.Type: {0}, TransferId: {1}, Offset: {2}, FileName: {3}, FileSize: {4}, FileCheckSum: {5}", Enum.GetName(typeof(FrameType), Type), transferId, offset, fileName, fileSize, checkSum);
         }
 
         public Guid TransferId

@@ -126,8 +126,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
         public static string ToJSON(Frame frame)
         {
             JsonWriter writer = new JsonWriter(new DataWriterSettings(new JsonResolverStrategy(), new IDataFilter<ModelTokenType>[0]));
-            string frameStr = writer.Write(frame);
-            return frameStr;
+            return writer.Write(frame);
         }
 
         #endregion
@@ -150,8 +149,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public static Frame FromXML(string xmlFrame)
         {
-            Frame frame = new Frame();
-            XmlSerializer frameSerializer = new XmlSerializer(frame.GetType());
+            XmlSerializer frameSerializer = new XmlSerializer(typeof(Frame));
             StringReader reader = new StringReader(xmlFrame);
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.DtdProcessing = DtdProcessing.Prohibit;

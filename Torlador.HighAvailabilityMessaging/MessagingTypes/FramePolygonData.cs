@@ -51,8 +51,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override String ToString()
 		{
-			string retStr = string.Format("");
-			return retStr;
+			return string.Empty;
 		}
 	}
 }

@@ -14,8 +14,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override string ToString()
 		{
-			string retStr			= string.Format("Frame Sample Base Class!");
-			return retStr;
+			return "Frame Sample Base Class!";
 		}
 
 	}

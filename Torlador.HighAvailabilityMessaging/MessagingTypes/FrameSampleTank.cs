@@ -20,8 +20,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override string ToString()
 		{
-			String retStr = String.Format("FrameType: {0}, CurrentVolume: {1}, MaxVolume: {2}, Rate: {3}", Enum.GetName(typeof(FrameType), Type), CurrentVolume, MaxVolume, Rate); 
-			return retStr;
+			return String.Format("FrameType: {0}, CurrentVolume: {1}, MaxVolume: {2}, Rate: {3}", Enum.GetName(typeof(FrameType), Type), CurrentVolume, MaxVolume, Rate);
 		}
 	}
 }

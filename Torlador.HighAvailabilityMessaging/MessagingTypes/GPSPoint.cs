@@ -18,8 +18,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
 		public override string ToString()
 		{
-			string retStr = string.Format("Latitude: {0}, Longitude: {1}", Latitude, Longitude);
-			return retStr;
+			return string.Format("Latitude: {0}, Longitude: {1}", Latitude, Longitude);
 		}
 	}
 }

@@ -60,9 +60,7 @@ namespace Torlador.HighAvailabilityMessaging.MessagingTypes
 
         public override string ToString()
         {
-            string retStr = string.Format("Frame: {0}, Destination: {1}", frame, destination);
-
-            return retStr;
+            return string.Format("Frame: {0}, Destination: {1}", frame, destination);
         }
 
     }
