@@ -225,8 +225,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 		private Frame OnDeserialization(byte[] frameBytes)
 		{
 			string frameJson = Encoding.UTF8.GetString(frameBytes);
-			Frame frame = FrameHelper.FromJSON(frameJson);
-			return frame;
+			return FrameHelper.FromJSON(frameJson);
 		}
 
 		private void OnConnect(AutoConnection sender)

@@ -86,18 +86,18 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 		public static FeatureListenerBot CreateForEverestProxy(FeatureListenerBotConfig botConfig, string deviceId,
 			FeatureListenerBot.OnJobFrameFeatureReceivedDelegate jobFrameFeatureReceivedHandler,
 			FeatureListenerBot.OnPowerMonitoringFrameFeatureReceivedDelegate powerMonitoringFrameFeatureReceivedHandler,
-			FeatureListenerBot.OnDFTStatusFrameFeatureReceivedDelegate dftFrameFeatureReceivedHandler,
+			FeatureListenerBot.OnDFTStatusFrameFeatureReceivedDelegate dftStatusFrameFeatureReceivedHandler,
 			string trafficControlBrokerPassword, AutoConnection.MaxConnectionAttemptsReachedDelegate maxConnectionAttemptsReachedHandler)
 		{
 			FunctionLogger.Log(LOG, "FeatureListenerBotFactory.CreateForEverestProxy", botConfig, deviceId,
-				jobFrameFeatureReceivedHandler, powerMonitoringFrameFeatureReceivedHandler, dftFrameFeatureReceivedHandler,
+				jobFrameFeatureReceivedHandler, powerMonitoringFrameFeatureReceivedHandler, dftStatusFrameFeatureReceivedHandler,
 				"********", maxConnectionAttemptsReachedHandler);
 
 			FeatureListenerBot listener = CreateBlank(botConfig, deviceId, trafficControlBrokerPassword, maxConnectionAttemptsReachedHandler);
 
 			listener.JobFrameFeatureReceived = jobFrameFeatureReceivedHandler;
 			listener.PowerMonitoringFrameFeatureReceived = powerMonitoringFrameFeatureReceivedHandler;
-			listener.DFTStatusFrameFeatureReceived = dftFrameFeatureReceivedHandler;
+			listener.DFTStatusFrameFeatureReceived = dftStatusFrameFeatureReceivedHandler;
 
 			return listener;
 		}

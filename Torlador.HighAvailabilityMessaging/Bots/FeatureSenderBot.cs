@@ -102,10 +102,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                     }
                 case FrameType.Device:
                     {
-                        var featureFrame = frame as FrameDevice;
+                        var deviceFrame = frame as FrameDevice;
                         if (FrameDeviceSentHandler != null)
                         {
-                            FrameDeviceSentHandler(this, featureFrame, route);
+                            FrameDeviceSentHandler(this, deviceFrame, route);
                         }
                         
                         break;

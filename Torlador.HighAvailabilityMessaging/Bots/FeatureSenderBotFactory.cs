@@ -38,17 +38,16 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                 maxConnectionAttemptsReachedHandler
             );
 
-            var featurePublisher = (Torlador.ConnectionHelpers.CreateAutoConnection(botConfig.TrafficControlBrokerHostName,
+            var featureConnection = ConnectionHelpers.CreateAutoConnection(botConfig.TrafficControlBrokerHostName,
                 botConfig.BrokerUsername,
                 botConfig.BrokerPassword,
                 botConfig.TrafficControlBrokerPort,
                 botConfig.TrafficControlBrokerVirtualHost,
                 botConfig.TrafficControlMaxConnectionAttempts,
-                botConfig.TrafficControlReconnectDelay) as AutoConnection
-            );
-            featurePublisher.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
+                botConfig.TrafficControlReconnectDelay);
+            featureConnection.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
 
-            var publishingAgent = new PublishingAgent(featurePublisher, botConfig.TrafficControlExchange, replyTo, LOG, botConfig.TrafficControlKey);
+            var publishingAgent = new PublishingAgent(featureConnection, botConfig.TrafficControlExchange, replyTo, LOG, botConfig.TrafficControlKey);
 
             return new FeatureSenderBot(botConfig, featureSentHandler, frameDeviceSentHandler, publishingAgent);
         }

@@ -139,15 +139,15 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         Dictionary<String, String> primaryPermissions = PrimaryRabbitMQClient.GetPermissions(deviceName, BotConfig.TrafficControlBrokerVirtualHost);
         primaryPermissions["read"] = String.Format("^{0}.*", deviceName);
 
-        String fitcExchange = "^FTC-trafficcontrol$|^TrafficControl$";
+        String trafficControlExchanges = "^FTC-trafficcontrol$|^TrafficControl$";
 
         if (primaryPermissions["write"] == "")
         {
-          primaryPermissions["write"] = fitcExchange;
+          primaryPermissions["write"] = trafficControlExchanges;
         }
         else
         {
-          primaryPermissions["write"] = String.Format("{0}|{1}", primaryPermissions["write"], fitcExchange);
+          primaryPermissions["write"] = String.Format("{0}|{1}", primaryPermissions["write"], trafficControlExchanges);
         }
 
         TrafficControlRabbitMQClient.SetPermissions(deviceName, BotConfig.TrafficControlBrokerVirtualHost, "", primaryPermissions["write"], primaryPermissions["read"]);
@@ -294,13 +294,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
     private void ProcessFrameFeature(FrameFeature frameFeature)
     {
-      bool ACTIVE = true;
-      bool enabled = frameFeature.Active;
-      if (!enabled)
+      if (!frameFeature.Active)
       {
         FeatureDisable(frameFeature);
       }
-      else if (enabled == ACTIVE)
+      else
       {
         FeatureEnable(frameFeature);
       }
@@ -327,7 +325,6 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       BotType featureType = frameFeature.FeatureType;
       String featureTypeName = Enum.GetName(typeof(BotType), featureType);
       BotRoleType roleType = frameFeature.FeatureRoleType;
-      String roleTypeName = Enum.GetName(typeof(BotRoleType), roleType);
       String exchangeName = featureTypeName;
       String topicName = featureTypeName;
       if (featureType == BotType.PowerMonitoring)
@@ -364,7 +361,6 @@ namespace Torlador.HighAvailabilityMessaging.Bots
       BotType featureType = frameFeature.FeatureType;
       String featureTypeName = Enum.GetName(typeof(BotType), featureType);
       BotRoleType roleType = frameFeature.FeatureRoleType;
-      String roleTypeName = Enum.GetName(typeof(BotRoleType), roleType);
 
       String featureName = String.Format("{0}-{1}", frameFeature.DeviceName, featureTypeName);
       if (featureType == BotType.PowerMonitoring)

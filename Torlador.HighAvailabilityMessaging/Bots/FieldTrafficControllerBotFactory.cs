@@ -43,15 +43,15 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             powerMonitoringAutoConnection.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
             PublishingAgent powerMonitoringAgent = new PublishingAgent(powerMonitoringAutoConnection, botConfig.PowerMonitoringExchange, botConfig.TrafficControlQueue, LOG, botConfig.PowerMonitoringTopic);
 
-            //Sets up the power monitoring publishing connection factory for the primary broker
-            ConnectionFactory powerMonitoringPublishingConnectionFactory = new ConnectionFactory();
-            powerMonitoringPublishingConnectionFactory.UserName = botConfig.BrokerUsername;
-            powerMonitoringPublishingConnectionFactory.Password = botConfig.BrokerPassword;
-            powerMonitoringPublishingConnectionFactory.VirtualHost = botConfig.PrimaryBrokerVirtualHost;
-            powerMonitoringPublishingConnectionFactory.HostName = botConfig.PrimaryBrokerHostName;
-            powerMonitoringPublishingConnectionFactory.Port = botConfig.PrimaryBrokerPort;
+            //Sets up the feature connection factory for the primary broker, on which the bot sets up each feature's exchange and queues
+            ConnectionFactory featureConnectionFactory = new ConnectionFactory();
+            featureConnectionFactory.UserName = botConfig.BrokerUsername;
+            featureConnectionFactory.Password = botConfig.BrokerPassword;
+            featureConnectionFactory.VirtualHost = botConfig.PrimaryBrokerVirtualHost;
+            featureConnectionFactory.HostName = botConfig.PrimaryBrokerHostName;
+            featureConnectionFactory.Port = botConfig.PrimaryBrokerPort;
 
-            return new FieldTrafficControllerBot(botConfig, trafficControlSubscriptionAgent, trafficControlPublishingAgent, trafficControlConnectionFactory, powerMonitoringAgent, powerMonitoringPublishingConnectionFactory);
+            return new FieldTrafficControllerBot(botConfig, trafficControlSubscriptionAgent, trafficControlPublishingAgent, trafficControlConnectionFactory, powerMonitoringAgent, featureConnectionFactory);
         }
     }
 }

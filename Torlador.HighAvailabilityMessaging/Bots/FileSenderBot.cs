@@ -192,7 +192,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             bool complete = true;
 
             // Make sure all the parts have arrived
-            for (long i = 0; i < part.FileSize; i += (BotConfig.FilePartSize))
+            for (long i = 0; i < part.FileSize; i += BotConfig.FilePartSize)
             {
                 if (i > part.FileSize)
                 {
@@ -226,10 +226,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             if (frame.Type == FrameType.FilePart)
             {
                 // Typecast
-                FrameFilePart ff = frame as FrameFilePart;
+                FrameFilePart filePart = frame as FrameFilePart;
 
                 // Encode the byte[] to base64
-                string base64Payload = Convert.ToBase64String(ff.Payload);
+                string base64Payload = Convert.ToBase64String(filePart.Payload);
 
                 // Find the "Payload" string index
                 int payloadStartIndex = json.IndexOf("\"Payload\":") + 10;
@@ -259,47 +259,47 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             if (fileFrame.Type == FrameType.FilePart)
             {
                 // Map the file frame
-                FrameFilePart ff = fileFrame as FrameFilePart;
+                FrameFilePart filePart = fileFrame as FrameFilePart;
 
                 // Load the list of this file's active uploads
-                ActiveUploadsOfFile activeUploadsOfFile = ActiveUploadsOfFile.Load(ff.FileName, BotConfig.TempFileDirectory);
+                ActiveUploadsOfFile activeUploadsOfFile = ActiveUploadsOfFile.Load(filePart.FileName, BotConfig.TempFileDirectory);
 
                 // Check if this is a known upload
-                if (activeUploadsOfFile.ActiveUploads.ContainsKey(ff.TransferId))
+                if (activeUploadsOfFile.ActiveUploads.ContainsKey(filePart.TransferId))
                 {
                     // Add the offset to the list of delivered offsets for the upload
-                    activeUploadsOfFile.ActiveUploads[ff.TransferId].DeliveredOffsets.Add(ff.Offset);
+                    activeUploadsOfFile.ActiveUploads[filePart.TransferId].DeliveredOffsets.Add(filePart.Offset);
                 }
                 else
                 {
                     // Create a new active upload
-                    activeUploadsOfFile.ActiveUploads.Add(ff.TransferId, new ActiveUpload(new List<long>() { ff.Offset }, route));
+                    activeUploadsOfFile.ActiveUploads.Add(filePart.TransferId, new ActiveUpload(new List<long>() { filePart.Offset }, route));
                 }
 
                 // Save the file
-                ActiveUploadsOfFile.Dump(activeUploadsOfFile, ff.FileName, BotConfig.TempFileDirectory);
+                ActiveUploadsOfFile.Dump(activeUploadsOfFile, filePart.FileName, BotConfig.TempFileDirectory);
 
                 // Check for a part sent delegate
                 if (partSentHandler != null)
                 {
                     // Call the part sent handler
-                    partSentHandler(this, fileFrame as FrameFilePart, route, activeUploadsOfFile.ActiveUploads[ff.TransferId].DeliveredOffsets);
+                    partSentHandler(this, filePart, route, activeUploadsOfFile.ActiveUploads[filePart.TransferId].DeliveredOffsets);
                 }
 
                 // Check if this is the last part
-                if (UploadComplete(activeUploadsOfFile.ActiveUploads[ff.TransferId], ff))
+                if (UploadComplete(activeUploadsOfFile.ActiveUploads[filePart.TransferId], filePart))
                 {
                     // Get the copy of the destination before removing it
-                    string destination = activeUploadsOfFile.ActiveUploads[ff.TransferId].Destination;
+                    string destination = activeUploadsOfFile.ActiveUploads[filePart.TransferId].Destination;
 
                     // This transfer is complete, so remove it
-                    activeUploadsOfFile.ActiveUploads.Remove(ff.TransferId);
+                    activeUploadsOfFile.ActiveUploads.Remove(filePart.TransferId);
 
                     // Save the file
-                    ActiveUploadsOfFile.Dump(activeUploadsOfFile, ff.FileName, BotConfig.TempFileDirectory);
+                    ActiveUploadsOfFile.Dump(activeUploadsOfFile, filePart.FileName, BotConfig.TempFileDirectory);
 
                     // Call the file sent delegate
-                    fileSentHandler(this, ff.TransferId, ff.FileName, destination, ff.FileSize);
+                    fileSentHandler(this, filePart.TransferId, filePart.FileName, destination, filePart.FileSize);
                 }
             }
         }
@@ -418,8 +418,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                 }
                 catch (Exception ex)
                 {
-                    string str = string.Format("An unhandled exception occured when publishing a file. [File Path: {0}]", filePath);
-                    LOG.Error(str, ex);
+                    LOG.Error(string.Format("An unhandled exception occured when publishing a file. [File Path: {0}]", filePath), ex);
 
                     throw;
                 }
@@ -494,7 +493,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         public void SendOpenFileEvent(string fileName)
         {
             // Log the function
-            FunctionLogger.Log(LOG, "FileStatusSenderBot.SendOpenFile", fileName);
+            FunctionLogger.Log(LOG, "FileSenderBot.SendOpenFileEvent", fileName);
 
             // Create the file auto open event
             FrameEventOpenFile ev = new FrameEventOpenFile(fileName);

@@ -24,8 +24,8 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         public delegate void OnFileSentDelegate(FileStatusListenerBot sender, FrameEventFileSent status, string replyTo);
         public delegate void OnFilePartReceivedDelegate(FileStatusListenerBot sender, FrameEventFilePartReceived status, string replyTo);
         public delegate void OnFilePartSentDelegate(FileStatusListenerBot sender, FrameEventFilePartSent status, string replyTo);
-        public delegate void OnFileConverstionStartedDelegate(FileStatusListenerBot caller, FrameEventFileConversionStarted status, string replyto);
-        public delegate void OnFileConversionCompletedDelegate(FileStatusListenerBot caller, FrameEventFileConversionCompleted status, string replto);
+        public delegate void OnFileConverstionStartedDelegate(FileStatusListenerBot caller, FrameEventFileConversionStarted status, string replyTo);
+        public delegate void OnFileConversionCompletedDelegate(FileStatusListenerBot caller, FrameEventFileConversionCompleted status, string replyTo);
 
 
         public FileStatusListenerBot(

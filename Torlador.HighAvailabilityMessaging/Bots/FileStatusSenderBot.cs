@@ -99,7 +99,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             }
             catch (Exception err)
             {
-                LOG.Error("An unhandled exception occurred while starting the FileStatusSenderBot", err);
+                LOG.Error("An unhandled exception occurred while stopping the FileStatusSenderBot", err);
                 throw;
             }
         }

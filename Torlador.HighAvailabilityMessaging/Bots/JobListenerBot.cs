@@ -61,9 +61,9 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
             if (frame.Type == FrameType.Event)
             {
-                FrameEvent f = frame as FrameEvent;
+                FrameEvent frameJob = frame as FrameEvent;
                 if (JobReceived != null)
-                    JobReceived(this, f, replyTo);
+                    JobReceived(this, frameJob, replyTo);
             }
             else
             {
@@ -75,8 +75,8 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         private Frame OnDeserialization(byte[] frameBytes)
         {
-            string s = Encoding.UTF8.GetString(frameBytes);
-            return FrameHelper.FromJSON(s);
+            string json = Encoding.UTF8.GetString(frameBytes);
+            return FrameHelper.FromJSON(json);
         }
 
         #endregion

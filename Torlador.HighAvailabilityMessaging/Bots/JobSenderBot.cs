@@ -51,15 +51,15 @@ namespace Torlador.HighAvailabilityMessaging.Bots
            if (frame.Type != FrameType.Event)
                 return;
 
-           FrameEvent f = frame as FrameEvent;
+           FrameEvent frameJob = frame as FrameEvent;
            if (JobSentHandler != null)
-              JobSentHandler(this, f, route);
+              JobSentHandler(this, frameJob, route);
         }
 
         private byte[] OnSerialization(Frame frame)
         {
-            string s = FrameHelper.ToJSON(frame);
-            return Encoding.UTF8.GetBytes(s);
+            string json = FrameHelper.ToJSON(frame);
+            return Encoding.UTF8.GetBytes(json);
         }
 
         #endregion
@@ -86,7 +86,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         public void StartSendingJobs()
         {
-            FunctionLogger.Log(LOG, "JobSenderBot.StartSendingPolygons");
+            FunctionLogger.Log(LOG, "JobSenderBot.StartSendingJobs");
             try
             {
                 JobPublisher.StartPublishing();
@@ -100,7 +100,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         public void StopSendingJobs()
         {
-            FunctionLogger.Log(LOG, "JobSenderBot.StopSendingPolygons");
+            FunctionLogger.Log(LOG, "JobSenderBot.StopSendingJobs");
             try
             {
                 JobPublisher.StopPublishing();
@@ -145,7 +145,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         public void SendJobStop(Guid jobID)
         {
-            FunctionLogger.Log(LOG, "JobSStoperBot.SendJobStop");
+            FunctionLogger.Log(LOG, "JobSenderBot.SendJobStop");
 
             FrameEventJobStop frameStop = new FrameEventJobStop(jobID);
 

@@ -27,13 +27,11 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 		{
 			FunctionLogger.Log(LOG, "JobSenderBotFactory.Create", botConfig, frameFeature, jobSentHandler, deviceID, "********", maxConnectionAttemptsReachedHandler);
 
-			string peerId = deviceID;
-
 			// JobSenderBot is talking to ED right now, this is basically a point to point connection.
 			AutoConnection primaryConnection = ConnectionHelpers.CreateAutoConnection(frameFeature.Hostname, deviceID, password, frameFeature.Port,
 				frameFeature.VirtualHost, botConfig.PrimaryMaxConnectionAttempts, botConfig.PrimaryReconnectDelay);
 			primaryConnection.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
-			PublishingAgent publisher = new PublishingAgent(primaryConnection, frameFeature.ExchangeName, peerId, LOG, frameFeature.Topic);
+			PublishingAgent publisher = new PublishingAgent(primaryConnection, frameFeature.ExchangeName, deviceID, LOG, frameFeature.Topic);
 
 			return new JobSenderBot(botConfig, jobSentHandler, publisher, frameFeature.Topic);
 		}

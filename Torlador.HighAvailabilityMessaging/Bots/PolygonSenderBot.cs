@@ -140,10 +140,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         public void SendPolygon(GPSPoint vertices0, GPSPoint vertices1, GPSPoint vertices2, GPSPoint vertices3, GPSPoint referencePoint, float actualRate, float targetRate, float cog, float sog, float altitude, Int32 productNumber, Int32 polygonID)
         {
-            FunctionLogger.Log(LOG, "PolygonSenderBot.SendJobStart");
+            FunctionLogger.Log(LOG, "PolygonSenderBot.SendPolygon");
 
-            FramePolygonData jobMessage = new FramePolygonData(vertices0, vertices1, vertices2, vertices3, referencePoint, actualRate, targetRate, cog, sog, altitude, productNumber, polygonID);
-            PolygonPublisher.AddToOutbox(jobMessage);
+            FramePolygonData polygonFrame = new FramePolygonData(vertices0, vertices1, vertices2, vertices3, referencePoint, actualRate, targetRate, cog, sog, altitude, productNumber, polygonID);
+            PolygonPublisher.AddToOutbox(polygonFrame);
         }
 
         

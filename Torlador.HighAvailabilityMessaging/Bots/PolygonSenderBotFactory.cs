@@ -17,7 +17,6 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             string password,
             AutoConnection.MaxConnectionAttemptsReachedDelegate maxConnectionAttemptsReachedHandler)
         {
-            string clientName = deviceID;
             FunctionLogger.Log(LOG, "PolygonSenderBotFactory.Create", botConfig, frameFeature, polygonSentHandler, deviceID, "********", maxConnectionAttemptsReachedHandler);
 
             AutoConnection connection = ConnectionHelpers.CreateAutoConnection(frameFeature.Hostname, deviceID, password, frameFeature.Port, frameFeature.VirtualHost, botConfig.PrimaryMaxConnectionAttempts, botConfig.PrimaryReconnectDelay);
@@ -25,7 +24,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
             PublishingAgent agent = new PublishingAgent(connection,
                 frameFeature.ExchangeName,
-                clientName,
+                deviceID,
                 LOG,
                 frameFeature.Topic);
 

@@ -18,7 +18,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         public PowerSenderBot(PowerSenderBotConfig config, PublishingAgent publisher, OnPowerOffFrameSentDelegate powerOffFrameSentHandler)
         {
-            FunctionLogger.Log(LOG, "PowerStateSenderBot.ctor", config, publisher);
+            FunctionLogger.Log(LOG, "PowerSenderBot.ctor", config, publisher);
 
             SetRequiredMembers(config, publisher, powerOffFrameSentHandler);
         }
@@ -117,7 +117,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             }
             catch (Exception exception)
             {
-                LOG.Error("An unhandled exception occurred while stopping the PowerStateSenderBot", exception);
+                LOG.Error("An unhandled exception occurred while stopping the PowerSenderBot", exception);
                 throw;
             }
         }

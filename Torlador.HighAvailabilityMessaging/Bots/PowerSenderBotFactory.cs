@@ -33,9 +33,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                                                       LOG,
                                                       botConfig.TrafficControlKey);
 
-            var powerSenderBot = new PowerSenderBot(botConfig, publishingAgent, powerOffFrameSentHandler);
-
-            return powerSenderBot;
+            return new PowerSenderBot(botConfig, publishingAgent, powerOffFrameSentHandler);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         {
             FunctionLogger.Log(LOG, "TankListenerBot.ctor", botConfig, tankVolumeSubscription, onTankVolumeReceived);
 
-            SetRequiredMemebers(botConfig, tankVolumeSubscription, onTankVolumeReceived);
+            SetRequiredMembers(botConfig, tankVolumeSubscription, onTankVolumeReceived);
         }
 
         public TankListenerBotConfig BotConfig { get; set; }
@@ -33,7 +33,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         public OnDisconnectDelegate OnDisconnectHandler { get; set; }
         public OnTankVolumeReceivedDelegate OnTankVolumeReceivedHandler { get; set; }
 
-        private void SetRequiredMemebers(TankListenerBotConfig botConfig, SubscriptionAgent tankVolumeSubscription, OnTankVolumeReceivedDelegate onTankVolumeReceived)
+        private void SetRequiredMembers(TankListenerBotConfig botConfig, SubscriptionAgent tankVolumeSubscription, OnTankVolumeReceivedDelegate onTankVolumeReceived)
         {
             BotConfig = botConfig;
             TankVolumeSubscription = tankVolumeSubscription;
@@ -62,8 +62,8 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
         private Frame OnDeserialization(byte[] frameBytes)
         {
-            string s = Encoding.UTF8.GetString(frameBytes);
-            return FrameHelper.FromJSON(s);
+            string json = Encoding.UTF8.GetString(frameBytes);
+            return FrameHelper.FromJSON(json);
         }
 
         private void OnFrameReceived(IModel channel, Frame frame, string replyTo)
@@ -72,17 +72,17 @@ namespace Torlador.HighAvailabilityMessaging.Bots
 
             if (frame.Type == FrameType.Sample)
             {
-                FrameSample f = frame as FrameSample;
+                FrameSample sampleFrame = frame as FrameSample;
 
-                switch (f.SampleType)
+                switch (sampleFrame.SampleType)
                 {
                     case SampleType.Tank:
-                        FrameSampleTank fsd = f as FrameSampleTank;
+                        FrameSampleTank tankFrame = sampleFrame as FrameSampleTank;
                         if (OnTankVolumeReceivedHandler != null)
-                            OnTankVolumeReceivedHandler(this, fsd, replyTo);
+                            OnTankVolumeReceivedHandler(this, tankFrame, replyTo);
                         break;
                     default:
-                        LOG.ErrorFormat("Received a frame of an unexpected type. Discarding. [Frame: {0}]", f);
+                        LOG.ErrorFormat("Received a frame of an unexpected type. Discarding. [Frame: {0}]", sampleFrame);
                         break;
                 }
 

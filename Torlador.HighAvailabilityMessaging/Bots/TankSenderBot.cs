@@ -20,7 +20,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         {
             FunctionLogger.Log(LOG, "TankSenderBot.ctor", botConfig, tankVolumePublisher, tankSampleSentHandler, tankVolumeRoutingKey);
 
-            SetRequiredMemebers(botConfig, tankVolumePublisher, tankSampleSentHandler, tankVolumeRoutingKey);
+            SetRequiredMembers(botConfig, tankVolumePublisher, tankSampleSentHandler, tankVolumeRoutingKey);
 
         }
 
@@ -37,7 +37,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         public OnTankSampleSentDelegate OnTankSampleSentHandler { get; set; }
 
 
-        private void SetRequiredMemebers(TankSenderBotConfig botConfig, PublishingAgent tankVolumePublisher, OnTankSampleSentDelegate tankSampleSentHandler, string tankVolumeRoutingKey)
+        private void SetRequiredMembers(TankSenderBotConfig botConfig, PublishingAgent tankVolumePublisher, OnTankSampleSentDelegate tankSampleSentHandler, string tankVolumeRoutingKey)
         {
             BotConfig = botConfig;
             OnTankSampleSentHandler = tankSampleSentHandler;

@@ -35,12 +35,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                                                       deviceId, 
                                                       LOG, 
                                                       frameFeature.Topic);
-            var senderBot = new TankSenderBot(botConfig, 
-                                              publishingAgent,
-                                              tankSampleSentHandler, 
-                                              frameFeature.Topic);
-
-            return senderBot;
+            return new TankSenderBot(botConfig, 
+                                     publishingAgent,
+                                     tankSampleSentHandler, 
+                                     frameFeature.Topic);
         }
     }
 }

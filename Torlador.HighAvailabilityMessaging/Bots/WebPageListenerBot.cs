@@ -183,7 +183,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
         /// </summary>
         public void StopReceivingWebPages()
         {
-            FunctionLogger.Log(LOG, "ReceiveWebPages.Stop");
+            FunctionLogger.Log(LOG, "WebPageListenerBot.StopReceivingWebPages");
 
             try
             {

@@ -42,18 +42,17 @@ namespace Torlador.HighAvailabilityMessaging.Bots
                 maxConnectionAttemptsReachedHandler
             );
 			
-            var webPageSubscription = (Torlador.ConnectionHelpers.CreateAutoConnection(
+            var autoConnection = ConnectionHelpers.CreateAutoConnection(
                 frameFeature.Hostname,
                 deviceID,
                 password,
                 frameFeature.Port,
                 frameFeature.VirtualHost,
                 botConfig.PrimaryMaxConnectionAttempts,
-                botConfig.PrimaryReconnectDelay) as AutoConnection
-            );			
-            webPageSubscription.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
+                botConfig.PrimaryReconnectDelay);
+            autoConnection.MaxConnectionAttemptsReachedHandler = maxConnectionAttemptsReachedHandler;
 
-            var subscriptionAgent = new SubscriptionAgent(webPageSubscription, frameFeature.QueueName);
+            var subscriptionAgent = new SubscriptionAgent(autoConnection, frameFeature.QueueName);
             subscriptionAgent.RequestedHeartbeat = botConfig.RequestedHeartbeat;
 
             return new WebPageListenerBot(botConfig, subscriptionAgent, webPageReceived);

@@ -25,12 +25,10 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Settings
             Dictionary<string, string> configStore = ConfigParser.LoadConfig();
 
             FeatureSenderBotConfig botConfig = new FeatureSenderBotConfig(configStore);
-            FeatureSenderBotFacadeSettings featureSenderBotFacadeSettings = new FeatureSenderBotFacadeSettings(botConfig,
+            return new FeatureSenderBotFacadeSettings(botConfig,
                 featureSentHandler,
                 frameDeviceSentHandler,
                 maxConnectionAttemptsReachedHandler);
-
-            return featureSenderBotFacadeSettings;
         }
     }
 

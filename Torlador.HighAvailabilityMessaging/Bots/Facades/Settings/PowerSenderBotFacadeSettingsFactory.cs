@@ -17,10 +17,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Settings
             var botConfig = new PowerSenderBotConfig(configStore);
             var facadeConfig = new PowerSenderBotFacadeConfig(configStore);
 
-            var facadeSettings = new PowerSenderBotFacadeSettings(botConfig, facadeConfig.BrokerUsername, facadeConfig.BrokerPassword, powerOffSentHandler, maxConnectionAttemptsReachedHandler);
-
-            return facadeSettings;
-            
+            return new PowerSenderBotFacadeSettings(botConfig, facadeConfig.BrokerUsername, facadeConfig.BrokerPassword, powerOffSentHandler, maxConnectionAttemptsReachedHandler);
         }
     }
 }

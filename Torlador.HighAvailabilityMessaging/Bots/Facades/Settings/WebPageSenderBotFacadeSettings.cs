@@ -18,9 +18,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots.Facades.Settings
             var webPageBotConfig = new WebPageBotConfig(configDictionary);
 			var webPageBotFacadeConfig = new Configs.WebPageSenderBotFacadeConfig(configDictionary);
 
-			var webPageBotFacadeSettings = new WebPageSenderBotFacadeSettings(webPageBotConfig, frameFeature, webPageBotFacadeConfig.BrokerUsername, webPageBotFacadeConfig.BrokerPassword, webPageSentHandler, maxConnectionAttemptsReachedHandler);
-
-			return webPageBotFacadeSettings;
+			return new WebPageSenderBotFacadeSettings(webPageBotConfig, frameFeature, webPageBotFacadeConfig.BrokerUsername, webPageBotFacadeConfig.BrokerPassword, webPageSentHandler, maxConnectionAttemptsReachedHandler);
         }
     }
 
