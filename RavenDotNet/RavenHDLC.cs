@@ -55,13 +55,13 @@ namespace RavenDotNet
                 packageHasPduBytes = true;
             }
 
-            decodedMsg.address = dataToDecode[RavenHDLCMessage.START_BYTE_INDEX + 1];
-            decodedMsg.control = dataToDecode[RavenHDLCMessage.START_BYTE_INDEX + 2];
+            decodedMsg.address = dataToDecode[RavenHDLCMessage.ADDRESS_BYTE_INDEX];
+            decodedMsg.control = dataToDecode[RavenHDLCMessage.CONTROL_BYTE_INDEX];
             decodedMsg.frc = dataToDecode[lastIndex - 1];
 
             if (packageHasPduBytes)
             {
-                pduIndex = RavenHDLCMessage.START_BYTE_INDEX + 3;
+                pduIndex = RavenHDLCMessage.PDU_START_INDEX;
 
                 decodedMsg.pduCommand[0] = dataToDecode[pduIndex];
                 decodedMsg.pduCommand[1] = dataToDecode[pduIndex + 1];

@@ -14,11 +14,9 @@ namespace RavenDotNet
             Boolean foundStopFlag = false;
             int index = 0;
             int indexOfStopFlag = 0;
-            Byte[] dataBytes = new Byte[dataFromDevice.Length];
 
             // To convert the string data from ST10 device into collection of bytes: one char a byte, 0x00 to 0xFF.
-            Encoding latin1Encoding = Encoding.GetEncoding(28591);
-            dataBytes = latin1Encoding.GetBytes(dataFromDevice);
+            Byte[] dataBytes = Encoding.GetEncoding(28591).GetBytes(dataFromDevice);
 
             // Start by searching for start flag, stop if end of data hit.
             try
