@@ -21,11 +21,11 @@ namespace Viper3_Menu2
             this.menuPage1 = new System.Windows.Forms.TabPage();
             this.calTouchScreenBtn = new System.Windows.Forms.Button();
             this.menuPage2 = new System.Windows.Forms.TabPage();
-            this.button1 = new System.Windows.Forms.Button();
+            this.calTouchScreenPage2Btn = new System.Windows.Forms.Button();
             this.menuPage3 = new System.Windows.Forms.TabPage();
-            this.button2 = new System.Windows.Forms.Button();
+            this.calTouchScreenPage3Btn = new System.Windows.Forms.Button();
             this.menuPage4 = new System.Windows.Forms.TabPage();
-            this.button3 = new System.Windows.Forms.Button();
+            this.calTouchScreenPage4Btn = new System.Windows.Forms.Button();
             this.AppTitle = new System.Windows.Forms.Label();
             this.touchProgNameLabel = new System.Windows.Forms.Label();
             this.prevPageButton = new System.Windows.Forms.Button();
@@ -84,7 +84,7 @@ namespace Viper3_Menu2
             // menuPage2
             // 
             this.menuPage2.BackColor = System.Drawing.Color.White;
-            this.menuPage2.Controls.Add(this.button1);
+            this.menuPage2.Controls.Add(this.calTouchScreenPage2Btn);
             this.menuPage2.Location = new System.Drawing.Point(4, 25);
             this.menuPage2.Margin = new System.Windows.Forms.Padding(0);
             this.menuPage2.Name = "menuPage2";
@@ -92,24 +92,24 @@ namespace Viper3_Menu2
             this.menuPage2.TabIndex = 0;
             this.menuPage2.Text = "menuPage2";
             // 
-            // button1
+            // calTouchScreenPage2Btn
             // 
-            this.button1.BackColor = System.Drawing.Color.White;
-            this.button1.FlatAppearance.BorderSize = 0;
-            this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button1.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
-            this.button1.Location = new System.Drawing.Point(91, 501);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(301, 45);
-            this.button1.TabIndex = 8;
-            this.button1.Text = "Calibrate Screen";
-            this.button1.UseVisualStyleBackColor = false;
-            this.button1.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
+            this.calTouchScreenPage2Btn.BackColor = System.Drawing.Color.White;
+            this.calTouchScreenPage2Btn.FlatAppearance.BorderSize = 0;
+            this.calTouchScreenPage2Btn.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.calTouchScreenPage2Btn.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
+            this.calTouchScreenPage2Btn.Location = new System.Drawing.Point(91, 501);
+            this.calTouchScreenPage2Btn.Name = "calTouchScreenPage2Btn";
+            this.calTouchScreenPage2Btn.Size = new System.Drawing.Size(301, 45);
+            this.calTouchScreenPage2Btn.TabIndex = 8;
+            this.calTouchScreenPage2Btn.Text = "Calibrate Screen";
+            this.calTouchScreenPage2Btn.UseVisualStyleBackColor = false;
+            this.calTouchScreenPage2Btn.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // menuPage3
             // 
             this.menuPage3.BackColor = System.Drawing.Color.White;
-            this.menuPage3.Controls.Add(this.button2);
+            this.menuPage3.Controls.Add(this.calTouchScreenPage3Btn);
             this.menuPage3.Location = new System.Drawing.Point(4, 25);
             this.menuPage3.Margin = new System.Windows.Forms.Padding(0);
             this.menuPage3.Name = "menuPage3";
@@ -117,24 +117,24 @@ namespace Viper3_Menu2
             this.menuPage3.TabIndex = 1;
             this.menuPage3.Text = "menuPage3";
             // 
-            // button2
+            // calTouchScreenPage3Btn
             // 
-            this.button2.BackColor = System.Drawing.Color.White;
-            this.button2.FlatAppearance.BorderSize = 0;
-            this.button2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button2.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
-            this.button2.Location = new System.Drawing.Point(91, 501);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(301, 45);
-            this.button2.TabIndex = 8;
-            this.button2.Text = "Calibrate Screen";
-            this.button2.UseVisualStyleBackColor = false;
-            this.button2.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
+            this.calTouchScreenPage3Btn.BackColor = System.Drawing.Color.White;
+            this.calTouchScreenPage3Btn.FlatAppearance.BorderSize = 0;
+            this.calTouchScreenPage3Btn.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.calTouchScreenPage3Btn.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
+            this.calTouchScreenPage3Btn.Location = new System.Drawing.Point(91, 501);
+            this.calTouchScreenPage3Btn.Name = "calTouchScreenPage3Btn";
+            this.calTouchScreenPage3Btn.Size = new System.Drawing.Size(301, 45);
+            this.calTouchScreenPage3Btn.TabIndex = 8;
+            this.calTouchScreenPage3Btn.Text = "Calibrate Screen";
+            this.calTouchScreenPage3Btn.UseVisualStyleBackColor = false;
+            this.calTouchScreenPage3Btn.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // menuPage4
             // 
             this.menuPage4.BackColor = System.Drawing.Color.White;
-            this.menuPage4.Controls.Add(this.button3);
+            this.menuPage4.Controls.Add(this.calTouchScreenPage4Btn);
             this.menuPage4.Location = new System.Drawing.Point(4, 25);
             this.menuPage4.Margin = new System.Windows.Forms.Padding(0);
             this.menuPage4.Name = "menuPage4";
@@ -142,19 +142,19 @@ namespace Viper3_Menu2
             this.menuPage4.TabIndex = 2;
             this.menuPage4.Text = "menuPage4";
             // 
-            // button3
+            // calTouchScreenPage4Btn
             // 
-            this.button3.BackColor = System.Drawing.Color.White;
-            this.button3.FlatAppearance.BorderSize = 0;
-            this.button3.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button3.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
-            this.button3.Location = new System.Drawing.Point(91, 501);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(301, 45);
-            this.button3.TabIndex = 8;
-            this.button3.Text = "Calibrate Screen";
-            this.button3.UseVisualStyleBackColor = false;
-            this.button3.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
+            this.calTouchScreenPage4Btn.BackColor = System.Drawing.Color.White;
+            this.calTouchScreenPage4Btn.FlatAppearance.BorderSize = 0;
+            this.calTouchScreenPage4Btn.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.calTouchScreenPage4Btn.Image = global::Viper3_Menu2.Properties.Resources.BTN_MEDLONG_UP;
+            this.calTouchScreenPage4Btn.Location = new System.Drawing.Point(91, 501);
+            this.calTouchScreenPage4Btn.Name = "calTouchScreenPage4Btn";
+            this.calTouchScreenPage4Btn.Size = new System.Drawing.Size(301, 45);
+            this.calTouchScreenPage4Btn.TabIndex = 8;
+            this.calTouchScreenPage4Btn.Text = "Calibrate Screen";
+            this.calTouchScreenPage4Btn.UseVisualStyleBackColor = false;
+            this.calTouchScreenPage4Btn.Click += new System.EventHandler(this.calTouchScreenBtn_Click);
             // 
             // AppTitle
             // 
@@ -262,8 +262,8 @@ namespace Viper3_Menu2
         private System.Windows.Forms.Button calTouchScreenBtn;
         private System.Windows.Forms.Button nextPageButton;
         private System.Windows.Forms.Button prevPageButton;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button button2;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button calTouchScreenPage2Btn;
+        private System.Windows.Forms.Button calTouchScreenPage3Btn;
+        private System.Windows.Forms.Button calTouchScreenPage4Btn;
     }
 }

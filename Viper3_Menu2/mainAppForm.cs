@@ -74,7 +74,7 @@ namespace Viper3_Menu2
         /// <summary>
         /// Slot index recovered from the clicked button's name in myProgBtn_Click.
         /// </summary>
-        static int selectedProgNum = -1;
+        static int selectedProgIndex = -1;
         /// <summary>
         /// Becomes true when the menu must stay visible, either from the displayProgramList
         /// argument or because ProgNumToLaunch is -1.
@@ -245,7 +245,7 @@ namespace Viper3_Menu2
 
                         Process pppMonitor = new Process();
                         pppMonitor.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                        pppMonitor.StartInfo.FileName = "D:\\Viper\\Bin\\PPPMonitor.exe";
+                        pppMonitor.StartInfo.FileName = pppMonitorPath;
                         // The arguments are passed to PPPMonitor unchanged.
                         pppMonitor.StartInfo.Arguments = "useDefault PPPLinkCOM4 10.10.10.10";
 
@@ -589,7 +589,7 @@ namespace Viper3_Menu2
                                                 programsToLaunch[programIndex].progButton.Visible = true;
 
                                                 // New buttons get fresh handlers. Old buttons are
-                                                // disposed by deleteExisitingProgButtons before a
+                                                // disposed by deleteExistingProgButtons before a
                                                 // reload, so handlers are not left on live controls.
                                                 programsToLaunch[programIndex].progButton.Click += new System.EventHandler(myProgBtn_Click);
                                                 programsToLaunch[programIndex].progButton.MouseDown += new MouseEventHandler(progButton_MouseDown);
@@ -708,17 +708,17 @@ namespace Viper3_Menu2
 
             // Strips the seven-character "progBtn" prefix, so "progBtn12" gives slot 12.
             progNameStr = senderBtn.Name.Substring(7);
-            selectedProgNum = Convert.ToInt32(progNameStr);
+            selectedProgIndex = Convert.ToInt32(progNameStr);
 
             bool result = false;
 
             // Create a process info.
             Process proc = new Process();
-            proc.StartInfo.FileName = programsToLaunch[selectedProgNum].progPath;
+            proc.StartInfo.FileName = programsToLaunch[selectedProgIndex].progPath;
 
             // The path is checked again at click time, because a removable drive may have gone
             // since the buttons were built.
-            if (File.Exists(programsToLaunch[selectedProgNum].progPath) == false)
+            if (File.Exists(programsToLaunch[selectedProgIndex].progPath) == false)
             {
                 MessageBox.Show("The selected program was not found.\n\n" +
                     "If the program was on an external storage device " +
@@ -726,19 +726,19 @@ namespace Viper3_Menu2
                 return;
             }
 
-            if (programsToLaunch[selectedProgNum].commandLineParams != null)
-                proc.StartInfo.Arguments = programsToLaunch[selectedProgNum].commandLineParams;
+            if (programsToLaunch[selectedProgIndex].commandLineParams != null)
+                proc.StartInfo.Arguments = programsToLaunch[selectedProgIndex].commandLineParams;
             try
             {
                 //close the Serial Ports before launching selected program
                 int time = 0;
                 // Tries to close the port every 100 ms for up to 5000 ms, about 50 attempts, so
                 // the port is released by this process before the chosen program starts.
-                int sleep = 5000;
+                int timeout = 5000;
 
                 if (sPort != null)
                 {
-                    while (sPort.IsOpen == true && time < sleep)
+                    while (sPort.IsOpen == true && time < timeout)
                     {
                         sPort.Close();
                         Thread.Sleep(100);
@@ -755,12 +755,12 @@ namespace Viper3_Menu2
                     }
                 }
                 //launch the selected program
-                if (programsToLaunch[selectedProgNum].progPath.Contains("Installer.exe") && newHardware)
+                if (programsToLaunch[selectedProgIndex].progPath.Contains("Installer.exe") && newHardware)
                 {
                     // Applies only to paths containing "Installer.exe" with that exact case, and
                     // only on newer hardware. Any file major version other than 2 stops the
                     // launch.
-                    FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(programsToLaunch[selectedProgNum].progPath);
+                    FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(programsToLaunch[selectedProgIndex].progPath);
                     if (myFileVersionInfo.FileMajorPart != 2)
                     {
                         MessageBox.Show("Unable to install software, the selected version is not supported on this hardware.", "Error", MessageBoxButtons.OK);
@@ -788,16 +788,16 @@ namespace Viper3_Menu2
                     navigator.MoveToFirstChild();
                     // Launching these tools stores -1 so the next start shows the menu again; any
                     // other program stores its ProgNum so the next start launches it.
-                    if ((programsToLaunch[selectedProgNum].progPath.Contains("Explorer.exe")
-                        || programsToLaunch[selectedProgNum].progPath.Contains("FrontPanelXP.exe") 
-                        || programsToLaunch[selectedProgNum].progPath.Contains("dimmer.exe")))
+                    if ((programsToLaunch[selectedProgIndex].progPath.Contains("Explorer.exe")
+                        || programsToLaunch[selectedProgIndex].progPath.Contains("FrontPanelXP.exe") 
+                        || programsToLaunch[selectedProgIndex].progPath.Contains("dimmer.exe")))
                     {
                         //To prevent console threads from not launching make sure "ProgNumToLaunch" field = -1.
                         navigator.SetValue("-1");
                     }
                     else
                     {
-                        navigator.SetValue(programsToLaunch[selectedProgNum].progNum.ToString());
+                        navigator.SetValue(programsToLaunch[selectedProgIndex].progNum.ToString());
                     }
                     // The file is saved before Close, so the choice is on disk before the menu
                     // exits.
@@ -806,13 +806,13 @@ namespace Viper3_Menu2
                 }
                 else
                 {
-                    MessageBox.Show("Could not load " + programsToLaunch[selectedProgNum].progPath +
+                    MessageBox.Show("Could not load " + programsToLaunch[selectedProgIndex].progPath +
                         ". Please make sure the program exists on the Viper and try again.");
                 }
             }
             catch
             {
-                MessageBox.Show("Exception caught: Could not load " + programsToLaunch[selectedProgNum].progPath +
+                MessageBox.Show("Exception caught: Could not load " + programsToLaunch[selectedProgIndex].progPath +
                     ". Please make sure the program exists on the Viper and try again");
             }
         }
@@ -883,7 +883,7 @@ namespace Viper3_Menu2
             }
             catch (Exception ex)
             {
-                MessageBox.Show("An Exception was raised while trying to start the calibration program.\nDetails Follow:\n" + ex.Message + ex.StackTrace.ToString());
+                MessageBox.Show("An Exception was raised while trying to start the calibration program.\nDetails Follow:\n" + ex.Message + ex.StackTrace);
                 this.Show();
             }
         }
@@ -981,10 +981,8 @@ namespace Viper3_Menu2
         /// </summary>
         protected override bool ProcessDialogKey(Keys keyData)
         {
-            Keys key = keyData;
-
             // F11 powers the device down
-            if (key == Keys.F11)
+            if (keyData == Keys.F11)
             {
                 ShutdownWindows_PowerOff();
             }
@@ -1061,16 +1059,14 @@ namespace Viper3_Menu2
                 if (!sPort.IsOpen)
                     sPort.Open();
             }
-            catch (System.IO.IOException m_ex)
+            catch (System.IO.IOException ex)
             {
-                string failMsg = "Caught exception:" + m_ex.Message + " failed opening serial port " + commPortName + " at " + baudRate;
-                MessageBox.Show(failMsg);
+                MessageBox.Show("Caught exception:" + ex.Message + " failed opening serial port " + commPortName + " at " + baudRate);
                 return false;
             }
-            catch (System.UnauthorizedAccessException msg_ex)
+            catch (System.UnauthorizedAccessException ex)
             {
-                string failMsg = "Caught exception:" + msg_ex.Message + " failed opening serial port " + commPortName + " at " + baudRate;
-                MessageBox.Show(failMsg);
+                MessageBox.Show("Caught exception:" + ex.Message + " failed opening serial port " + commPortName + " at " + baudRate);
                 return false;
             }
             if (sPort.IsOpen)
@@ -1088,12 +1084,12 @@ namespace Viper3_Menu2
         /// </summary>
         private void serialDataRecvdHandler(Object sender, SerialDataReceivedEventArgs args)
         {
-            string RecBBFrame;
+            string dataFromDevice;
 
             try
             {
                 // A read failure shows a message and drops this batch of data.
-                RecBBFrame = sPort.ReadExisting();
+                dataFromDevice = sPort.ReadExisting();
             }
             catch
             {
@@ -1108,7 +1104,7 @@ namespace Viper3_Menu2
             {
                 // Only when packaging returns true is st10Msg handed to the decoder. An
                 // IndexOutOfRangeException from packaging is reported by the outer catch.
-                if (RavenHDLCDDI.packageRavenHDLCmsg(RecBBFrame, ref st10Msg) == true)
+                if (RavenHDLCDDI.packageRavenHDLCmsg(dataFromDevice, ref st10Msg) == true)
                 {
                     try
                     {
@@ -1181,7 +1177,7 @@ namespace Viper3_Menu2
 
                 // The response carries address 1, the RESPONSE control byte and frc 0. It is
                 // written only if encoding succeeds.
-                respMsg.address = (byte)1; //this is ST10 specific
+                respMsg.address = 1; //this is ST10 specific
                 respMsg.control = RavenST10ControlBytes.RESPONSE;
                 respMsg.frc = 0;
 
@@ -1198,7 +1194,7 @@ namespace Viper3_Menu2
         /// Disposes every created button and returns its slot to the empty values used at load.
         /// Slots that never got a button are left as they are. The rebuilt menu starts on page 1.
         /// </summary>
-        private void deleteExisitingProgButtons()
+        private void deleteExistingProgButtons()
         {
             pageCount = 1;
             currentPage = 1;
@@ -1228,21 +1224,19 @@ namespace Viper3_Menu2
         {
             if (m.Msg == WM_DEVICECHANGE)
             {
-                IntPtr intParam = m.WParam;
-
-                switch (intParam.ToInt32())
+                switch (m.WParam.ToInt32())
                 {
                     // Clearing before reloading matters: loadXmlProgramInfo refills slots from 0
                     // and creates new buttons, so old controls must be disposed first.
                     case DBT_DEVICEARRIVAL:
-                        deleteExisitingProgButtons();
+                        deleteExistingProgButtons();
                         loadXmlProgramInfo();
                         break;
 
                     // Removal rebuilds the same way, which drops buttons whose executables are no
                     // longer found.
                     case DBT_DEVICEREMOVECOMPLETE:
-                        deleteExisitingProgButtons();
+                        deleteExistingProgButtons();
                         loadXmlProgramInfo();
                         break;
                 }
