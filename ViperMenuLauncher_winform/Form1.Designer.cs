@@ -17,8 +17,8 @@ namespace ViperMenuLauncher_winform
         {
             this.components = new System.ComponentModel.Container();
             this.calMsgTimer = new System.Windows.Forms.Timer(this.components);
-            this.label1 = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
+            this.initializingLabel = new System.Windows.Forms.Label();
+            this.calPromptLabel = new System.Windows.Forms.Label();
             this.CountDownLabel = new System.Windows.Forms.Label();
             this.LoadDesktopBtn = new System.Windows.Forms.Button();
             this.DisplayProgListBtn = new System.Windows.Forms.Button();
@@ -26,26 +26,26 @@ namespace ViperMenuLauncher_winform
             // 
             // calMsgTimer
             // 
-            this.calMsgTimer.Tick += new System.EventHandler(this.timer1_Tick);
+            this.calMsgTimer.Tick += new System.EventHandler(this.calMsgTimer_Tick);
             // 
-            // label1
+            // initializingLabel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(111, 35);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(191, 22);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Initializing Viper .........";
+            this.initializingLabel.AutoSize = true;
+            this.initializingLabel.Location = new System.Drawing.Point(111, 35);
+            this.initializingLabel.Name = "initializingLabel";
+            this.initializingLabel.Size = new System.Drawing.Size(191, 22);
+            this.initializingLabel.TabIndex = 0;
+            this.initializingLabel.Text = "Initializing Viper .........";
             // 
-            // label2
+            // calPromptLabel
             // 
-            this.label2.AutoSize = true;
-            this.label2.Font = new System.Drawing.Font("Arial", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label2.Location = new System.Drawing.Point(32, 105);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(348, 19);
-            this.label2.TabIndex = 0;
-            this.label2.Text = "Press PWR button to Calibrate touch screen.";
+            this.calPromptLabel.AutoSize = true;
+            this.calPromptLabel.Font = new System.Drawing.Font("Arial", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.calPromptLabel.Location = new System.Drawing.Point(32, 105);
+            this.calPromptLabel.Name = "calPromptLabel";
+            this.calPromptLabel.Size = new System.Drawing.Size(348, 19);
+            this.calPromptLabel.TabIndex = 0;
+            this.calPromptLabel.Text = "Press PWR button to Calibrate touch screen.";
             // 
             // CountDownLabel
             // 
@@ -86,8 +86,8 @@ namespace ViperMenuLauncher_winform
             this.Controls.Add(this.DisplayProgListBtn);
             this.Controls.Add(this.LoadDesktopBtn);
             this.Controls.Add(this.CountDownLabel);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.calPromptLabel);
+            this.Controls.Add(this.initializingLabel);
             this.Font = new System.Drawing.Font("Arial", 14.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.MaximizeBox = false;
@@ -102,8 +102,8 @@ namespace ViperMenuLauncher_winform
         }
 
         private System.Windows.Forms.Timer calMsgTimer;
-        private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label initializingLabel;
+        private System.Windows.Forms.Label calPromptLabel;
         private System.Windows.Forms.Label CountDownLabel;
         private System.Windows.Forms.Button LoadDesktopBtn;
         private System.Windows.Forms.Button DisplayProgListBtn;

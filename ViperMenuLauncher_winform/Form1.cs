@@ -73,11 +73,11 @@ namespace ViperMenuLauncher_winform
             setBrightness();
 
 
-            string pathToProgramFiles = @"D:\Viper\Bin\FieldComputerClient_Net20.exe";
-            if (File.Exists(pathToProgramFiles))
+            string fieldComputerClientPath = @"D:\Viper\Bin\FieldComputerClient_Net20.exe";
+            if (File.Exists(fieldComputerClientPath))
             {
                 Process p = new Process();
-                p.StartInfo.FileName = pathToProgramFiles;
+                p.StartInfo.FileName = fieldComputerClientPath;
                 p.Start();
             }
 
@@ -171,13 +171,12 @@ namespace ViperMenuLauncher_winform
 
         protected override bool ProcessDialogKey(Keys keyData)
         {
-            Keys key = keyData;
-            switch (key)
+            switch (keyData)
             {
                 case Keys.F11:
                     calMsgTimer.Stop();
                     this.Hide();
-                    launchTouchScreenCalApp(); ;
+                    launchTouchScreenCalApp();
                     break;
 
                 default:
@@ -188,7 +187,7 @@ namespace ViperMenuLauncher_winform
             return base.ProcessDialogKey(keyData);
         }
 
-        private void timer1_Tick(object sender, EventArgs e)
+        private void calMsgTimer_Tick(object sender, EventArgs e)
         {
             tickCount += tickInterval;
 
@@ -224,7 +223,7 @@ namespace ViperMenuLauncher_winform
 
                 try
                 {
-                    label2.Text = "Updating screen calibration, please wait.";
+                    calPromptLabel.Text = "Updating screen calibration, please wait.";
                     CountDownLabel.Text = "";
                     this.LoadDesktopBtn.Enabled = false;
                     this.DisplayProgListBtn.Enabled = false;
@@ -284,8 +283,7 @@ namespace ViperMenuLauncher_winform
             }
             catch 
             {
-                string errMsg = "Failed opening serial port " + commPortName + " at " + baudRate;
-                MessageBox.Show(errMsg);
+                MessageBox.Show("Failed opening serial port " + commPortName + " at " + baudRate);
 
                 return false;
             }
@@ -372,7 +370,7 @@ namespace ViperMenuLauncher_winform
             if (File.Exists(brightnessProg))
             {
                 Process progToInvoke = new Process();
-                progToInvoke.StartInfo.FileName = @"d:\viper\bin\dimmer.exe";
+                progToInvoke.StartInfo.FileName = brightnessProg;
                 progToInvoke.StartInfo.Arguments = "No Dialog";
                 progToInvoke.Start();
             }

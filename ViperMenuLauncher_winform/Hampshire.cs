@@ -72,7 +72,6 @@ namespace ViperMenuLauncher_winform
         {
             IniFile screenCal = new IniFile(iniPath);
             RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine;
-            string keyName = string.Empty;
             string keyValue = string.Empty;
             
 
@@ -85,8 +84,6 @@ namespace ViperMenuLauncher_winform
                 foreach (string name in valueNames)
                 {
                     regKind = registryKey.GetValueKind(name);
-
-                    keyName = name;
 
                     switch (regKind)
                     {
@@ -102,14 +99,14 @@ namespace ViperMenuLauncher_winform
                             {
                                 realBytes[i] = Convert.ToByte(stringBytes[i],16);
                             }
-                            registryKey.SetValue(keyName, realBytes, RegistryValueKind.Binary);
+                            registryKey.SetValue(name, realBytes, RegistryValueKind.Binary);
 
                             break;
                         case RegistryValueKind.String:                        
                             keyValue = screenCal.IniReadValue(regKey, name);
                             keyValue = keyValue.Remove(0, 7);
 
-                            registryKey.SetValue(keyName, keyValue, RegistryValueKind.String);
+                            registryKey.SetValue(name, keyValue, RegistryValueKind.String);
 
                             break;
                         case RegistryValueKind.DWord:
@@ -118,7 +115,7 @@ namespace ViperMenuLauncher_winform
 
                             int value = Convert.ToInt32(keyValue);
 
-                            registryKey.SetValue(keyName, value, RegistryValueKind.DWord);
+                            registryKey.SetValue(name, value, RegistryValueKind.DWord);
 
                             break;                     
                     }
@@ -131,7 +128,6 @@ namespace ViperMenuLauncher_winform
         {
             screenCalIni = new IniFile(iniPath);
             RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine;
-            string name = string.Empty;
             string value = string.Empty;
             string valueType = string.Empty;
 
@@ -147,14 +143,11 @@ namespace ViperMenuLauncher_winform
 
                     valueType = regKind.ToString().ToLower();
 
-                    name = valueName;
-
                     switch (regKind)
                     {
 
                         case Microsoft.Win32.RegistryValueKind.Binary:
                             value = string.Empty;
-                            string bytesToHex = string.Empty;
                             byte[] bytes = (byte[])registryKey.GetValue(valueName);
 
                             for (int i = 0; i < bytes.Length; i++)
@@ -162,18 +155,16 @@ namespace ViperMenuLauncher_winform
                                 if (i != 0)
                                     value += ",";
 
-                                bytesToHex = string.Format("{0:x2}", bytes[i]);
-
-                                value += bytesToHex;
+                                value += string.Format("{0:x2}", bytes[i]);
                             }
 
-                            screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+                            screenCalIni.IniWriteValue(regKey, valueName, valueType + ":" + value);
 
                             break;
                         default:
                             value = registryKey.GetValue(valueName).ToString();
 
-                            screenCalIni.IniWriteValue(regKey, name, valueType + ":" + value);
+                            screenCalIni.IniWriteValue(regKey, valueName, valueType + ":" + value);
 
                             break;
                     }
