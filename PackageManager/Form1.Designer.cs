@@ -33,7 +33,7 @@ namespace PackageManager
         {
             this.btnTestMessage = new System.Windows.Forms.Button();
             this.textDisplay = new System.Windows.Forms.TextBox();
-            this.btnProcessMessage = new System.Windows.Forms.Button();
+            this.btnProcessInbox = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // btnTestMessage
@@ -55,15 +55,15 @@ namespace PackageManager
             this.textDisplay.Size = new System.Drawing.Size(316, 169);
             this.textDisplay.TabIndex = 1;
             // 
-            // btnProcessMessage
+            // btnProcessInbox
             // 
-            this.btnProcessMessage.Location = new System.Drawing.Point(328, 53);
-            this.btnProcessMessage.Name = "btnProcessMessage";
-            this.btnProcessMessage.Size = new System.Drawing.Size(76, 38);
-            this.btnProcessMessage.TabIndex = 2;
-            this.btnProcessMessage.Text = "Process Inbox";
-            this.btnProcessMessage.UseVisualStyleBackColor = true;
-            this.btnProcessMessage.Click += new System.EventHandler(this.btnProcessInbox_Click);
+            this.btnProcessInbox.Location = new System.Drawing.Point(328, 53);
+            this.btnProcessInbox.Name = "btnProcessInbox";
+            this.btnProcessInbox.Size = new System.Drawing.Size(76, 38);
+            this.btnProcessInbox.TabIndex = 2;
+            this.btnProcessInbox.Text = "Process Inbox";
+            this.btnProcessInbox.UseVisualStyleBackColor = true;
+            this.btnProcessInbox.Click += new System.EventHandler(this.btnProcessInbox_Click);
             // 
             // Form1
             // 
@@ -71,7 +71,7 @@ namespace PackageManager
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.AutoSize = true;
             this.ClientSize = new System.Drawing.Size(409, 177);
-            this.Controls.Add(this.btnProcessMessage);
+            this.Controls.Add(this.btnProcessInbox);
             this.Controls.Add(this.textDisplay);
             this.Controls.Add(this.btnTestMessage);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
@@ -89,6 +89,6 @@ namespace PackageManager
 
         private Button btnTestMessage;
         private TextBox textDisplay;
-        private Button btnProcessMessage;
+        private Button btnProcessInbox;
     }
 }

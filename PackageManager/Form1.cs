@@ -140,7 +140,7 @@ namespace PackageManager
     public void ProcessFile(FileInfo currentFile)
     {
 		string fn = (new StackTrace()).GetFrame(0).GetMethod().Name;
-		PackageJob nj;
+		PackageJob job;
 
 		// dest dir, default not to be used as this is found in the manifest
 		string destDir = GlobalInfo.DATA_FOLDER + "\\rxMaps";
@@ -148,7 +148,7 @@ namespace PackageManager
 		string srcDir = GlobalInfo.LOCAL_INBOX;
     string cmd;
 
-		nj = new PackageJob();
+		job = new PackageJob();
 
 		// unzip the package to a temp location
 		// create a unique working location
@@ -190,29 +190,29 @@ namespace PackageManager
 			// Missing keys fall back to defaults. A type of "none" later fails VerifyPackage, and
 			// a missing destination becomes the rxMaps folder built above. The size defaults to 0
 			// and is only logged, never checked.
-			nj.jobType = kv.GetString("PackageType", "none");
-			nj.destDir = kv.GetString("Destination", destDir);
-			nj.packageSize = kv.GetInt("PackageSizeInBytes", 0);
+			job.jobType = kv.GetString("PackageType", "none");
+			job.destDir = kv.GetString("Destination", destDir);
+			job.packageSize = kv.GetInt("PackageSizeInBytes", 0);
 			// set the rest of package info
-			nj.sourceDir = srcDir;
-			nj.inputName = currentFile.FullName;
+			job.sourceDir = srcDir;
+			job.inputName = currentFile.FullName;
 			// outputName is only logged. The move methods build each file's destination from
 			// destDir themselves.
-			nj.outputName = Path.Combine(nj.destDir, currentFile.Name);
+			job.outputName = Path.Combine(job.destDir, currentFile.Name);
 			kv.Save();
 
 			// log some info
-			log.Write(MessageHeader.STATUS, "Check Point: file job type [" + nj.jobType + "]", fn);
-			log.Write(MessageHeader.STATUS, "Check Point: file input name [" + nj.inputName + "]", fn);
-			log.Write(MessageHeader.STATUS, "Check Point: file output name [" + nj.outputName + "]", fn);
-			log.Write(MessageHeader.STATUS, "Check Point: file source directory [" + nj.sourceDir + "]", fn);
-			log.Write(MessageHeader.STATUS, "Check Point: file destination directory [" + nj.destDir + "]", fn);
-			log.Write(MessageHeader.STATUS, "Check Point: file package size [" + nj.packageSize + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file job type [" + job.jobType + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file input name [" + job.inputName + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file output name [" + job.outputName + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file source directory [" + job.sourceDir + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file destination directory [" + job.destDir + "]", fn);
+			log.Write(MessageHeader.STATUS, "Check Point: file package size [" + job.packageSize + "]", fn);
 
 			// move only if package is OK
-			if (VerifyPackage(nj))
+			if (VerifyPackage(job))
 			{
-				MovePackage(nj);
+				MovePackage(job);
 			}
 		}
 		else
@@ -574,7 +574,7 @@ namespace PackageManager
           {
           	log.Write(MessageHeader.STATUS, "AgX package processed: " + GlobalInfo.agxPackageCount, fn);
             // wParam carries the number of AGX packages moved in this run, and lParam is unused.
-            MessagingManager.PostMsg("zulu", 0xEE00, (System.IntPtr)GlobalInfo.agxPackageCount, System.IntPtr.Zero);
+            MessagingManager.PostMsg("zulu", (uint)WindowsMessages.WM.STATUS_VRAPACKAGEREADY_PM_FCA, (System.IntPtr)GlobalInfo.agxPackageCount, System.IntPtr.Zero);
           }
           break;
 
@@ -585,7 +585,7 @@ namespace PackageManager
           log.Write(MessageHeader.STATUS, "AgX package processed: " + GlobalInfo.agxPackageCount, fn);
           // Unlike the inbox request, this case posts even when the count is zero, so this
           // requester always gets a reply.
-          MessagingManager.PostMsg("zulu", 0xEE00, (System.IntPtr)GlobalInfo.agxPackageCount, System.IntPtr.Zero);
+          MessagingManager.PostMsg("zulu", (uint)WindowsMessages.WM.STATUS_VRAPACKAGEREADY_PM_FCA, (System.IntPtr)GlobalInfo.agxPackageCount, System.IntPtr.Zero);
           break;
       }
     }
@@ -611,7 +611,7 @@ namespace PackageManager
       Message m = new Message();
       // Feeds a message straight into the same handler that real window messages use, without
       // going through the message queue.
-      m.Msg = 0xAAAA;
+      m.Msg = (int)WindowsMessages.WM.WM_CREATE_STATUS_TEXT;
       HandleMessage(ref m);
     }
 
