@@ -28,7 +28,7 @@ namespace PackageManager
 		{
 			lock (locker)
 			{
-			string logMessage = string.Format("{0}: {1}: {2}", type.ToString(), message, functionName);
+			string logMessage = string.Format("{0}: {1}: {2}", type, message, functionName);
 
 			switch (type)
 			{

@@ -69,9 +69,9 @@ namespace GalviVia
              // The platform program's name is looked up by the current platform id, and a name
              // with no running process gives an empty array, so it is skipped.
              string[] Processes = { GlobalInfo.PlatformProcess[GlobalInfo.GetPlatformID()], "PackageManager", "TransportManager" };
-             foreach (string Process in Processes)
+             foreach (string processName in Processes)
              {
-                SendMsgToProcess(Process, Msg, bBlocking);
+                SendMsgToProcess(processName, Msg, bBlocking);
              }
             return true;
          }
@@ -105,8 +105,7 @@ namespace GalviVia
          {
              // LParam must point to a COPYDATASTRUCT, and the text is read up to its first null.
              COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(msg.LParam, typeof(COPYDATASTRUCT));
-             string strMessage = Marshal.PtrToStringAnsi(cds.lpData);
-             return strMessage;
+             return Marshal.PtrToStringAnsi(cds.lpData);
          }
 
          public static INTERWNDMESSAGE GetIMsgMessage(ref Message msg)
@@ -114,9 +113,7 @@ namespace GalviVia
              COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(msg.LParam, typeof(COPYDATASTRUCT));
              // The struct is copied out of the sender's buffer, so the result can still be used
              // after the handler returns.
-             INTERWNDMESSAGE strMessage = (INTERWNDMESSAGE)Marshal.PtrToStructure(cds.lpData, typeof(INTERWNDMESSAGE));
-             
-             return strMessage;
+             return (INTERWNDMESSAGE)Marshal.PtrToStructure(cds.lpData, typeof(INTERWNDMESSAGE));
          }
     }
 
