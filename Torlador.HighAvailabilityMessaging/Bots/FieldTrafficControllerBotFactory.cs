@@ -31,12 +31,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             PublishingAgent trafficControlPublishingAgent = new PublishingAgent(trafficControlPublishingAutoConnection, botConfig.TrafficControlExchange, botConfig.TrafficControlQueue);
 
             //Sets up the traffic control publishing connection factory object for use by the bot
-            ConnectionFactory trafficControlConnectionFactory = new ConnectionFactory();
-            trafficControlConnectionFactory.UserName = botConfig.BrokerUsername;
-            trafficControlConnectionFactory.Password = botConfig.BrokerPassword;
-            trafficControlConnectionFactory.VirtualHost = botConfig.TrafficControlBrokerVirtualHost;
-            trafficControlConnectionFactory.HostName = botConfig.TrafficControlBrokerHostName;
-            trafficControlConnectionFactory.Port = botConfig.TrafficControlBrokerPort;
+            ConnectionFactory trafficControlConnectionFactory = ConnectionHelpers.CreateConnectionFactory(botConfig.TrafficControlBrokerHostName, botConfig.BrokerUsername, botConfig.BrokerPassword, botConfig.TrafficControlBrokerPort, botConfig.TrafficControlBrokerVirtualHost);
 
             //Sets up the power monitoring publishing objects specific to the field traffic controller bot
             AutoConnection powerMonitoringAutoConnection = ConnectionHelpers.CreateAutoConnection(botConfig.PrimaryBrokerHostName, botConfig.BrokerUsername, botConfig.BrokerPassword, botConfig.PrimaryBrokerPort, botConfig.PrimaryBrokerVirtualHost, botConfig.PrimaryMaxConnectionAttempts, botConfig.PrimaryReconnectDelay);
@@ -44,12 +39,7 @@ namespace Torlador.HighAvailabilityMessaging.Bots
             PublishingAgent powerMonitoringAgent = new PublishingAgent(powerMonitoringAutoConnection, botConfig.PowerMonitoringExchange, botConfig.TrafficControlQueue, LOG, botConfig.PowerMonitoringTopic);
 
             //Sets up the feature connection factory for the primary broker, on which the bot sets up each feature's exchange and queues
-            ConnectionFactory featureConnectionFactory = new ConnectionFactory();
-            featureConnectionFactory.UserName = botConfig.BrokerUsername;
-            featureConnectionFactory.Password = botConfig.BrokerPassword;
-            featureConnectionFactory.VirtualHost = botConfig.PrimaryBrokerVirtualHost;
-            featureConnectionFactory.HostName = botConfig.PrimaryBrokerHostName;
-            featureConnectionFactory.Port = botConfig.PrimaryBrokerPort;
+            ConnectionFactory featureConnectionFactory = ConnectionHelpers.CreateConnectionFactory(botConfig.PrimaryBrokerHostName, botConfig.BrokerUsername, botConfig.BrokerPassword, botConfig.PrimaryBrokerPort, botConfig.PrimaryBrokerVirtualHost);
 
             return new FieldTrafficControllerBot(botConfig, trafficControlSubscriptionAgent, trafficControlPublishingAgent, trafficControlConnectionFactory, powerMonitoringAgent, featureConnectionFactory);
         }
